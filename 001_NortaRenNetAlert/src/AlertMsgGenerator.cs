@@ -1,0 +1,84 @@
+using NortaRen.ObjectExtra;
+using System;
+using System.Xml.Linq;
+
+namespace NortaRen.Net.Alert
+{
+    /// <summary>
+    /// Builds the XML request body. The header carries the message id and credentials, and the
+    /// optional data section carries the items.
+    /// </summary>
+    public class AlertMsgGenerator
+    {
+        public static string GenMsg(AlertMsgObj obj)
+        {
+            if (obj == null || obj.MsgType == AlertMsgDef.AlertMsgType.None)
+                return null;
+
+            // The root name and header field names form the wire format the server expects.
+            XDocument doc = new XDocument(new XDeclaration("1.0", "UTF-8", "yes"), new XElement("seldeno_msg"));
+
+            // header
+            XElement xHeader = new XElement("header");
+            xHeader.Add(new XElement("msg_type", "request"));
+            xHeader.Add(new XElement("msg_id", GetMsgTypeStr(obj.MsgType)));
+            // Empty fields are left out, so a login carries a password but no session, and later
+            // requests carry a session but no password.
+            if (!string.IsNullOrEmpty(obj.UserID))
+                xHeader.Add(new XElement("user_id", obj.UserID));
+            if (!string.IsNullOrEmpty(obj.Password))
+                xHeader.Add(new XElement("password", obj.Password));
+            if (!string.IsNullOrEmpty(obj.SessionID))
+                xHeader.Add(new XElement("session_id", obj.SessionID));
+            doc.Root.Add(xHeader);
+
+            // data
+            if (obj.HasItems())
+            {
+                XElement xData = new XElement("data");
+                // total_record is only written when it is positive, which is the case for the
+                // account creation login.
+                if (obj.TotalRecords > 0)
+                    xData.Add(new XElement("total_record", obj.TotalRecords));
+                foreach (XElement item in obj.Items)
+                {
+                    // Items are added into this document. LINQ to XML copies an element that
+                    // already has a parent, so obj keeps its own items.
+                    xData.Add(item);
+                }
+                doc.Root.Add(xData);
+            }
+
+            return doc.ToStringWithDec();
+        }
+
+        private static string GetMsgTypeStr(AlertMsgDef.AlertMsgType type)
+        {
+            string tag = null;
+            switch (type)
+            {
+                case AlertMsgDef.AlertMsgType.API_Login: tag = "api_logon"; break;
+                case AlertMsgDef.AlertMsgType.API_Logout: tag = "api_logout"; break;
+                case AlertMsgDef.AlertMsgType.API_LogonAndCreate: tag = "api_logon_create_account"; break;
+                case AlertMsgDef.AlertMsgType.API_Broker_Info_add: tag = "api_broker_info_add"; break;
+                case AlertMsgDef.AlertMsgType.API_Broker_Info_remove: tag = "api_broker_info_remove"; break;
+                case AlertMsgDef.AlertMsgType.API_AccountOTP: tag = "api_account_otp_input"; break;
+                case AlertMsgDef.AlertMsgType.API_BrokerOTP: tag = "api_broker_otp_input"; break;
+                case AlertMsgDef.AlertMsgType.API_CreateUserAlert: tag = "api_create_replace_user_alert"; break;
+                case AlertMsgDef.AlertMsgType.API_DelUserAlert: tag = "api_delete_user_alerts"; break;
+                case AlertMsgDef.AlertMsgType.FE_ModifyUserInfo: tag = "api_update_user_notifications"; break;
+                case AlertMsgDef.AlertMsgType.MAPI_GetAlertsCriteria: tag = "mapi_get_alerts_criteria"; break;
+                case AlertMsgDef.AlertMsgType.API_GetHitAlertDetails: tag = "mapi_get_hit_alert_details"; break;
+                case AlertMsgDef.AlertMsgType.API_GetBrokerOTPMessage: tag = "api_get_otp_message"; break;
+                case AlertMsgDef.AlertMsgType.MAPI_GetUserAlerts: tag = "mapi_get_user_alerts"; break;
+                case AlertMsgDef.AlertMsgType.API_GetBrokerList: tag = "api_user_get_broker_list"; break;
+                case AlertMsgDef.AlertMsgType.API_Broker_Info_get: tag = "api_broker_info_get"; break;
+                case AlertMsgDef.AlertMsgType.API_GetAccountDetails: tag = "api_get_account_details"; break;
+                case AlertMsgDef.AlertMsgType.FE_UpdateAppToken: tag = "fe_update_app_token"; break;
+            }
+
+            // Unmapped types produce an empty msg_id element rather than no element.
+            return tag ?? String.Empty;
+        }
+    }
+}

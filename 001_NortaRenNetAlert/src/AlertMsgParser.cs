@@ -1,0 +1,147 @@
+using NortaRen.Common;
+using System.Xml.Linq;
+using NortaRen.ObjectExtra;
+
+namespace NortaRen.Net.Alert
+{
+    public class AlertMsgParser
+    {
+        #region Public Function
+        /// <summary>
+        /// Parses one XML reply into an AlertMsgObj. Returns null for empty input, for malformed
+        /// XML, or when the header is not a "response". Any exception thrown while parsing also
+        /// yields null, so callers never see a partial object.
+        /// </summary>
+        public static AlertMsgObj ParseMsg(ref byte[] data)
+        {
+            if (data == null || data.Length == 0) return null;
+            AlertMsgObj obj = null;
+            try
+            {
+                string msg = CommUtil.SubStringFromByte(ref data, 0, 0);
+                XDocument xDoc = XDocument.Parse(msg);
+                if (xDoc != null && xDoc.Root != null && xDoc.Root.HasElements)
+                {
+                    XElement xHeader = xDoc.Root.Element("header");
+                    if (xHeader != null)
+                    {
+                        string msgType = xHeader.GetString("msg_type");
+                        // Only replies are mapped. Other message types leave obj null, which also
+                        // skips the data block below.
+                        if (msgType == "response")
+                        {
+                            string msgID = xHeader.GetString("msg_id");
+                            // An unknown msg_id still builds an object, typed Undefined, so the
+                            // caller can inspect RawData.
+                            AlertMsgDef.AlertMsgType type = GetMsgType(msgID);
+
+                            obj = new AlertMsgObj(type)
+                            {
+                                RawData = xDoc.Root,
+                            };
+                        }
+                    }
+
+                    // The data block is read only after a response header was accepted. A reply
+                    // with no data element keeps the default status and has no items.
+                    XElement xData = xDoc.Root.Element("data");
+                    if (obj != null && xData != null && xData.HasElements)
+                    {
+                        obj.StatusCode = xData.GetInt32("status");
+                        obj.StatusInfo = xData.GetString("status_info");
+                        obj.TotalRecords = xData.GetInt32("total_record");
+
+                        // Descendants finds item elements at any depth, not just direct children
+                        // of data. Items with no child elements are skipped.
+                        foreach (var evt in xData.Descendants("item"))
+                        {
+                            if (evt != null && evt.HasElements)
+                            {
+                                obj.AddItem(evt, false);
+                            }
+                        }
+                    }
+                }
+            }
+            catch
+            {
+                obj = null;
+            }
+
+            return obj;
+        }
+        #endregion
+
+        #region Private Function
+        /// <summary>
+        /// Maps the wire msg_id to a message type by exact, case-sensitive match. Null, empty or
+        /// unlisted ids give Undefined.
+        /// </summary>
+        private static AlertMsgDef.AlertMsgType GetMsgType(string data)
+        {
+            if (string.IsNullOrEmpty(data)) return AlertMsgDef.AlertMsgType.Undefined;
+
+            AlertMsgDef.AlertMsgType retVal = AlertMsgDef.AlertMsgType.Undefined;
+            switch (data)
+            {
+                case "api_logon":
+                    retVal = AlertMsgDef.AlertMsgType.Logon;
+                    break;
+                case "api_logout":
+                    retVal = AlertMsgDef.AlertMsgType.Logout;
+                    break;
+                case "api_logon_create_account":
+                    retVal = AlertMsgDef.AlertMsgType.LogonCreateAccount;
+                    break;
+                case "fe_update_app_token":
+                    retVal = AlertMsgDef.AlertMsgType.UpdateAppToken;
+                    break;
+                case "api_broker_info_add":
+                    retVal = AlertMsgDef.AlertMsgType.AddBroker;
+                    break;
+                case "api_broker_info_remove":
+                    retVal = AlertMsgDef.AlertMsgType.RemoveBroker;
+                    break;
+                case "api_account_otp_input":
+                    retVal = AlertMsgDef.AlertMsgType.InputAccountOTP;
+                    break;
+                case "api_broker_otp_input":
+                    retVal = AlertMsgDef.AlertMsgType.InputBrokerOTP;
+                    break;
+                case "api_create_replace_user_alert":
+                    retVal = AlertMsgDef.AlertMsgType.CreateReplaceUserAlert;
+                    break;
+                case "api_delete_user_alerts":
+                    retVal = AlertMsgDef.AlertMsgType.DeleteUserAlerts;
+                    break;
+                case "api_update_user_notifications":
+                    retVal = AlertMsgDef.AlertMsgType.UpdateUserNotifications;
+                    break;
+                case "mapi_get_alerts_criteria":
+                    retVal = AlertMsgDef.AlertMsgType.GetAlertsCriteria;
+                    break;
+                case "mapi_get_hit_alert_details":
+                    retVal = AlertMsgDef.AlertMsgType.GetHitAlertDetails;
+                    break;
+                case "api_get_otp_message":
+                    retVal = AlertMsgDef.AlertMsgType.GetOTPMsg;
+                    break;
+                case "mapi_get_user_alerts":
+                    retVal = AlertMsgDef.AlertMsgType.GetUserAlert;
+                    break;
+                case "api_user_get_broker_list":
+                    retVal = AlertMsgDef.AlertMsgType.GetBrokers;
+                    break;
+                case "api_broker_info_get":
+                    retVal = AlertMsgDef.AlertMsgType.GetBrokerInfo;
+                    break;
+                case "api_get_account_details":
+                    retVal = AlertMsgDef.AlertMsgType.GetAccountDetail;
+                    break;
+            }
+
+            return retVal;
+        }
+        #endregion
+    }
+}
