@@ -1,0 +1,77 @@
+namespace NortaRen.Definition
+{
+    /// <summary>
+    /// Languages of the labels. The app's older names stand beside the full ones with the same
+    /// values: NA and MATCH_APP are None (unset, the app's language).
+    /// </summary>
+    public enum Language
+    {
+        None,
+        English,
+        Korean,
+        Japanese,
+        Vietnam,
+        SimplifiedChinese,
+        TraditionalChinese,
+        French,
+        Spanish,
+        Bahasa,
+
+        NA = None,
+        MATCH_APP = None,
+        EN_US = English,
+        ko_KR = Korean,
+        SIMP_CHINESE = SimplifiedChinese,
+        ZH_CN = SimplifiedChinese,
+        ZH_TW = TraditionalChinese,
+    }
+
+    /// <summary>
+    /// Colour themes. Light is White, Dark is Black; NA and Undefined are None.
+    /// </summary>
+    public enum Theme
+    {
+        None,
+        White,
+        Black,
+        Gold,
+        Green,
+
+        NA = None,
+        Undefined = None,
+        Light = White,
+        Dark = Black,
+    }
+
+    /// <summary>
+    /// CommRes' observable properties. Observable indexes Enum.GetNames by value, so the members
+    /// run 0..n-1 with no aliases.
+    /// </summary>
+    public enum CommPropName
+    {
+        None,
+        CurrLang,
+        CurrTheme,
+        IsPermission,
+        IsAvailCamera,
+    }
+
+    public enum AppCountry
+    {
+        HK,
+        VN,
+    }
+
+    public enum DeviceType
+    {
+        None,
+        Mobile,
+        Tablet,
+    }
+
+    public enum PlatformType
+    {
+        None,
+        Android,
+    }
+}
