@@ -12,7 +12,6 @@ using NortaRen.Definition;
 using QuanoLin.Handler;
 using QuanoLin.Workspace;
 using QuanoLin.Definition;
-using QuanoLin.Control;
 using QuanoLin.Custom;
 
 namespace QuanoLin {

@@ -4,7 +4,6 @@ using NortaRen.Common;
 using NortaRen.Definition;
 using NortaRen.ObjectExtra;
 using QuanoLin.Definition;
-using QuanoLin.Control;
 
 namespace QuanoLin {
     /// <summary>

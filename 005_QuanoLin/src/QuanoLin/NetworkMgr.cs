@@ -50,7 +50,7 @@ namespace QuanoLin
                 wcBrokerList = null;
 
                 Boolean hasListData = (commSource.OfflineBrokerList.Count > 0);
-                commSource.BrokerListState = hasListData ? NetState.Return : NetState.End;
+                commSource.BrokerListState = hasListData ? NetState.Connected : NetState.End;
 
                 if (hasListData && bLoaded)
                 {

@@ -9,7 +9,6 @@ using NortaRen.Definition;
 
 using QuanoLin.Custom;
 using QuanoLin.Definition;
-using QuanoLin.Workspace.ElementEx;
 
 namespace QuanoLin.Workspace
 {

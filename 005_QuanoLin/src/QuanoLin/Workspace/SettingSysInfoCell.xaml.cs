@@ -190,11 +190,11 @@ namespace QuanoLin.Workspace
 
 			case SettingElement.OfflineBroker:
 				string label = null;
-				// Any state other than Cached or Fetched shows downloading; a loaded but empty
+				// Any state other than Connected or End shows downloading; a loaded but empty
 				// list shows not available.
 				switch (commSource.BrokerListState) {
-				case NetState.Cached:
-				case NetState.Fetched:
+				case NetState.End:
+				case NetState.Connected:
 					label = commSource.OfflineBrokerList.Count > 0? "LBL_AVAIL": "LBL_NOT_AVAIL";
 					break;
 				default:

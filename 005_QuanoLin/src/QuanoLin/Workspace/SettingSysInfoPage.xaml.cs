@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using NortaRen.Definition;
-using NortaRen.MsgHandle;
 
 using QuanoLin.Definition;
 using QuanoLin.Custom;

@@ -1,5 +1,4 @@
 using NortaRen.Definition;
-using QuanoLin.CommonRes;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

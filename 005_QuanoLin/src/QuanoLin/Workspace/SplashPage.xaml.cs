@@ -8,10 +8,7 @@ using static Xamarin.Forms.PlatformConfiguration.iOSSpecific.Page;
 using Xamarin.Essentials;
 
 using QuanoLin;
-using QuanoLin.Ctrl;
 using NortaRen;
-using NortaRen.Ctrl.Scan;
-using NortaRen.Encrypt;
 using NortaRen.Common;
 //-------------------------------------
 

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using NortaRen.Definition;
 using NortaRen.Common;
-using NortaRen.InfoObject;
 using QuanoLin.Definition;
 using QuanoLin.Custom;
 using QuanoLin.Handler;

@@ -9,7 +9,6 @@ using QuanoLin.Definition;
 using QuanoLin.Custom;
 
 
-using AlertDataCtrl;
 using NLog;
 
 namespace QuanoLin.Workspace

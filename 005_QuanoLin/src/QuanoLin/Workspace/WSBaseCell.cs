@@ -6,7 +6,6 @@ using CommUtil = NortaRen.Common.CommUtil;
 
 using QuanoLin.Definition;
 
-using Disp = NortaRen.Display;
 using Xamarin.Forms;
 using NortaRen.ElementEx;
 using NortaRen;
@@ -27,7 +26,7 @@ namespace QuanoLin.Workspace
         private SwipeView selfSwipeView;
         private static SwipeView lastSwipeView = null;
         private static bool isOpenSwipe = false;
-        protected ButtonEx btnBaseRow;
+        protected ButtonEx btnBaseRow => this.FindByName<ButtonEx>("btnRowAction");
 
         public WSBaseCell()
         {

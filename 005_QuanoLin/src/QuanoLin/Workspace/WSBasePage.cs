@@ -66,10 +66,10 @@ namespace QuanoLin.Workspace
                 tmpCR = sender as CommRes;
                 switch (cPropName)
                 {
-                    case CommPropName.Language:
+                    case CommPropName.CurrLang:
                         Device.BeginInvokeOnMainThread(() => OnLanguageChange(tmpCR.CurrLang));
                         break;
-                    case CommPropName.Theme:
+                    case CommPropName.CurrTheme:
                         Device.BeginInvokeOnMainThread(() => OnThemeChange(tmpCR.CurrTheme));
                         break;
                     default:
