@@ -121,6 +121,7 @@ namespace PhoneStandIn
 
         public void Quit()
         {
+            MessagingCenter.Unsubscribe<Page, AlertArguments>(this, "Xamarin.SendAlert");
             App.SendSleep();
             Settle();
         }
