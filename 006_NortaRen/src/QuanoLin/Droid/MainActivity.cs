@@ -21,6 +21,8 @@ namespace QuanoLin.Droid
     /// <summary>
     /// Links using this scheme can open the activity from a browser or another app.
     /// </summary>
+    [Activity(Label = "TokenPro", Theme = "@style/MainTheme", MainLauncher = true, Exported = true,
+        ConfigurationChanges = ConfigChanges.ScreenSize | ConfigChanges.Orientation | ConfigChanges.UiMode | ConfigChanges.ScreenLayout | ConfigChanges.SmallestScreenSize)]
     [IntentFilter(new[] { Intent.ActionView },
         DataScheme = "afetokenpro",
         Categories = new[] { Intent.CategoryBrowsable, Intent.CategoryDefault })]

@@ -3,6 +3,8 @@ using Android.Views;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(NortaRen.ElementEx.ButtonEx), typeof(NortaRen.XForm.Android.ButtonRenderAndroid))]
+
 namespace NortaRen.XForm.Android
 {
     /// <summary>

@@ -4,6 +4,8 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using AColor = Android.Graphics.Color;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(Xamarin.Forms.Editor), typeof(NortaRen.XForm.Android.EditorRenderAndroid))]
+
 namespace NortaRen.XForm.Android
 {
     public class EditorRenderAndroid : EditorRenderer {

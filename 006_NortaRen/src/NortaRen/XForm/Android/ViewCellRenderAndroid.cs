@@ -1,5 +1,7 @@
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(Xamarin.Forms.ViewCell), typeof(NortaRen.XForm.Android.ViewCellRenderAndroid))]
+
 namespace NortaRen.XForm.Android
 {
     /// <summary>
