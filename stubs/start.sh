@@ -7,8 +7,10 @@
 # The server stops when the program ends.
 set -euo pipefail
 here=$(cd "$(dirname "$0")" && pwd)
+example=false
 if [ "${1:-}" = "--example" ]; then
   shift
+  example=true
   project="$here/../003_NortaRen/example/NortaRen.Example.csproj"
   program="$here/../003_NortaRen/example/bin/Debug/net10.0/NortaRen.Example.dll"
 else
@@ -27,8 +29,8 @@ for _ in $(seq 1 100); do
   curl -s -o /dev/null "http://localhost:$port/icons/none" && break
   sleep 0.1
 done
-if [ "$program" = "$here/Phone/bin/Debug/net10.0/Phone.dll" ]; then
-  http_proxy="http://localhost:$port" dotnet "$program" "$@"
-else
+if $example; then
   dotnet "$program" "http://localhost:$port" "$@"
+else
+  http_proxy="http://localhost:$port" dotnet "$program" "$@"
 fi

@@ -18,13 +18,6 @@ namespace QuanoLin.Tests
     {
         private static CommonSource Source => CommonSource.Instance;
 
-        private static Phone Run(Phone phone, params string[] commands)
-        {
-            foreach (string command in commands)
-                Assert.True(phone.Execute(command), command);
-            return phone;
-        }
-
         private static string SavedTokens(string dataDir)
         {
             string path = Path.Combine(dataDir, "TokenPro", "TokenList.json");
@@ -48,9 +41,9 @@ namespace QuanoLin.Tests
             Phone phone = TestEnv.StartPhone(dir, passSplash: false);
             try
             {
-                Run(phone, "wait 1");
+                TestEnv.Run(phone, "wait 1");
                 Assert.IsType<SplashPage>(phone.FrontPage);
-                Run(phone, "wait 3");
+                TestEnv.Run(phone, "wait 3");
                 Assert.IsType<TokenListPage>(phone.FrontPage);
                 Assert.Contains("令牌生成器", phone.Screen());
                 Assert.NotEmpty(Directory.GetFiles(Path.Combine(dir, "TokenPro", "Logs")));
@@ -69,14 +62,14 @@ namespace QuanoLin.Tests
             try
             {
                 Assert.Equal(2, phone.Rows.Count);
-                Run(phone, "tap 1");
+                TestEnv.Run(phone, "tap 1");
                 Assert.Equal(Source.GenSoftToken(Source.GetToken("B001", "alice")).Replace(" ", ""), Xamarin.Essentials.Clipboard.Text);
                 Assert.Equal("验证码已复制", phone.Alert.Title);
-                Run(phone, "ok", "tap 2 btnDelete");
+                TestEnv.Run(phone, "ok", "tap 2 btnDelete");
                 Assert.Equal("删除此令牌？", phone.Alert.Title);
-                Run(phone, "cancel");
+                TestEnv.Run(phone, "cancel");
                 Assert.Equal(2, phone.Rows.Count);
-                Run(phone, "tap 2 btnDelete", "ok");
+                TestEnv.Run(phone, "tap 2 btnDelete", "ok");
                 Assert.Single(phone.Rows);
                 Assert.Null(Source.GetToken("B002", "bob"));
                 Assert.DoesNotContain("bob", SavedTokens(dir));
@@ -92,11 +85,11 @@ namespace QuanoLin.Tests
         {
             string dir = TestEnv.NewDataDir();
             Phone phone = TestEnv.StartPhone(dir);
-            Run(phone, "tap btnSetting", "tap 1");
+            TestEnv.Run(phone, "tap btnSetting", "tap 1");
             Assert.Contains("简体中文 (#FF202020) | (selected)", phone.Screen());
-            Run(phone, "tap 3", "tap btnBack", "tap 2", "tap 1");
+            TestEnv.Run(phone, "tap 3", "tap btnBack", "tap 2", "tap 1");
             Assert.Contains("Dark (#FFE0E0E0) | (selected)", phone.Screen());
-            Run(phone, "tap btnBack");
+            TestEnv.Run(phone, "tap btnBack");
             Assert.Contains("row 1: Language (#FFE0E0E0) | English (#FFA0A0A0)", phone.Screen());
             phone.Quit();
 
@@ -121,7 +114,7 @@ namespace QuanoLin.Tests
             var output = new StringWriter();
             try
             {
-                Run(phone, "tap btnSetting", "tap 3");
+                TestEnv.Run(phone, "tap btnSetting", "tap 3");
                 string screen = phone.Screen();
                 Assert.Equal(6, phone.Rows.Count);
                 Assert.Contains("应用版本 (#FF202020) | 1.0.0(1)", screen);
@@ -131,7 +124,7 @@ namespace QuanoLin.Tests
                 Assert.Contains("相机 (#FF202020) | 可用", screen);
 
                 Console.SetOut(output);
-                Run(phone, "back", "tap 4");
+                TestEnv.Run(phone, "back", "tap 4");
             }
             finally
             {
@@ -149,12 +142,12 @@ namespace QuanoLin.Tests
             Phone phone = TestEnv.StartPhone(dir);
             try
             {
-                Run(phone, "tap btnReg", "type entBroker B001", "type entLogin alice", "tap btnConfirm");
+                TestEnv.Run(phone, "tap btnReg", "type entBroker B001", "type entLogin alice", "tap btnConfirm");
                 Assert.IsType<TokenListPage>(phone.FrontPage);
                 Assert.NotNull(Source.GetToken("B001", "alice"));
                 Assert.Contains("alice", SavedTokens(dir));
                 Assert.Matches("row 1: B001 .* ID: alice .* [0-9]{3} [0-9]{3} ", phone.Screen());
-                Run(phone, "tap btnReg");
+                TestEnv.Run(phone, "tap btnReg");
                 Assert.DoesNotContain("[entry entBroker] B001", phone.Screen());
             }
             finally
@@ -171,13 +164,13 @@ namespace QuanoLin.Tests
             try
             {
                 string code = Convert.ToBase64String(Encoding.UTF8.GetBytes("B002,bob"));
-                Run(phone, "tap btnReg", "tap btnScan");
+                TestEnv.Run(phone, "tap btnReg", "tap btnScan");
                 Assert.IsType<QRScanPage>(phone.FrontPage);
-                Run(phone, "scan afetokenpro://reg?d=" + code);
+                TestEnv.Run(phone, "scan afetokenpro://reg?d=" + code);
                 Assert.IsType<TokenRegPage>(phone.FrontPage);
                 Assert.Contains("[entry entBroker] B002", phone.Screen());
                 Assert.Contains("[entry entLogin] bob", phone.Screen());
-                Run(phone, "tap btnConfirm");
+                TestEnv.Run(phone, "tap btnConfirm");
                 Assert.Contains("bob", SavedTokens(dir));
             }
             finally
@@ -193,21 +186,21 @@ namespace QuanoLin.Tests
             Phone phone = TestEnv.StartPhone(dir);
             try
             {
-                Run(phone, "tap btnReg", "type entBroker B001", "tap btnConfirm");
+                TestEnv.Run(phone, "tap btnReg", "type entBroker B001", "tap btnConfirm");
                 Assert.Equal("请输入券商代号和登录账号", phone.Alert.Message);
-                Run(phone, "ok");
+                TestEnv.Run(phone, "ok");
                 Assert.IsType<TokenRegPage>(phone.FrontPage);
 
-                Run(phone, "tap btnScan", "scan hello");
+                TestEnv.Run(phone, "tap btnScan", "scan hello");
                 Assert.Equal("无效的二维码", phone.Alert.Message);
-                Run(phone, "ok");
+                TestEnv.Run(phone, "ok");
                 Assert.IsType<TokenRegPage>(phone.FrontPage);
                 Assert.Contains("[entry entBroker] B001", phone.Screen());
 
                 // A code that decodes to one part only.
-                Run(phone, "tap btnScan", "scan afetokenpro://reg?d=" + Convert.ToBase64String(Encoding.UTF8.GetBytes("B009")));
+                TestEnv.Run(phone, "tap btnScan", "scan afetokenpro://reg?d=" + Convert.ToBase64String(Encoding.UTF8.GetBytes("B009")));
                 Assert.Equal("无效的二维码", phone.Alert.Message);
-                Run(phone, "ok");
+                TestEnv.Run(phone, "ok");
                 Assert.Contains("[entry entBroker] B001", phone.Screen());
                 Assert.Empty(Source.TokenList);
                 Assert.Equal(string.Empty, SavedTokens(dir));

@@ -61,7 +61,7 @@ namespace QuanoLin.Tests
             Phone phone = TestEnv.StartPhone(dir);
             try
             {
-                Run(phone, "wait 1");
+                TestEnv.Run(phone, "wait 1");
                 Assert.Equal(NetState.Connected, CommonSource.Instance.BrokerListState);
                 Assert.Equal(new[] { "B001", "B002", "B003" }, CommonSource.Instance.OfflineBrokerList.Select(b => b.BrokerID));
                 Assert.True(CommonSource.Instance.GetOfflineBroker("B003").IsExpired);
@@ -78,22 +78,16 @@ namespace QuanoLin.Tests
             phone = TestEnv.StartPhone(dir);
             try
             {
-                Run(phone, "wait 1");
+                TestEnv.Run(phone, "wait 1");
                 Assert.Equal(NetState.End, CommonSource.Instance.BrokerListState);
                 Assert.Contains("row 1: 九龙资本", phone.Screen());
-                Run(phone, "tap btnSetting", "tap 3");
+                TestEnv.Run(phone, "tap btnSetting", "tap 3");
                 Assert.Contains("券商信息 (#FF202020) | 可用", phone.Screen());
             }
             finally
             {
                 phone.Quit();
             }
-        }
-
-        private static void Run(Phone phone, params string[] commands)
-        {
-            foreach (string command in commands)
-                Assert.True(phone.Execute(command), command);
         }
 
         /// <summary>

@@ -44,6 +44,15 @@ namespace QuanoLin.Tests
             return phone;
         }
 
+        /// <summary>
+        /// Types commands into the phone; none of them may end it.
+        /// </summary>
+        public static void Run(Phone phone, params string[] commands)
+        {
+            foreach (string command in commands)
+                Assert.True(phone.Execute(command), command);
+        }
+
         public static int FreePort()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
