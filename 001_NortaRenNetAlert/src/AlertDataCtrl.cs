@@ -18,7 +18,8 @@ namespace NortaRen.Net.Alert
     {
         /// <summary>
         /// The connection timeout is passed to WebReqCtrl once, when it is created. DEF_TIMEOUT_REQ
-        /// is the per-request timeout that Login uses when msTO is not positive.
+        /// is the per-request timeout that Login uses when msTO is not positive. Both are in
+        /// milliseconds; WebReqCtrl takes whole seconds, so they are divided by 1000 on the way.
         /// </summary>
         private const int DEF_TIMEOUT_CONN = 40000;
         private const int DEF_TIMEOUT_REQ = 60000;
@@ -136,7 +137,7 @@ namespace NortaRen.Net.Alert
                     CreateWebClient();
                     // A non-positive msTO, including the default int.MinValue, falls back to
                     // DEF_TIMEOUT_REQ.
-                    WebClient client = reqCtrl.SendRequestByte(strURL, param, WebReqCtrl.Method.POST, msTO > 0 ? msTO : DEF_TIMEOUT_REQ);
+                    WebClient client = reqCtrl.SendRequestByte(strURL, param, WebReqCtrl.Method.POST, (msTO > 0 ? msTO : DEF_TIMEOUT_REQ) / 1000);
                     if (client != null)
                     {
                         // The reply is routed back to senderID only if it is registered here. If
@@ -253,7 +254,7 @@ namespace NortaRen.Net.Alert
             if (bSent)
             {
                 string param = string.Format("xml={0}", msgStr);
-                WebClient client = reqCtrl.SendRequestByte(strURL, param, WebReqCtrl.Method.POST, DEF_TIMEOUT_REQ);
+                WebClient client = reqCtrl.SendRequestByte(strURL, param, WebReqCtrl.Method.POST, DEF_TIMEOUT_REQ / 1000);
                 if (client != null)
                 {
                     AddSenderInfo(client, senderID, obj.MsgType);
@@ -329,7 +330,7 @@ namespace NortaRen.Net.Alert
             // processed twice.
             if (reqCtrl == null)
             {
-                reqCtrl = new WebReqCtrl(DEF_TIMEOUT_CONN, true);
+                reqCtrl = new WebReqCtrl(DEF_TIMEOUT_CONN / 1000, true);
                 reqCtrl.DidReceivedDataDelegate += WebReqCtrl_OnMessage;
                 reqCtrl.DidFailWithErrorDelegate += WebReqCtrl_OnError;
             }
@@ -474,6 +475,11 @@ namespace NortaRen.Net.Alert
                     }
                 }
             }
+
+            // Only 20001 moves the login on. Any other reply, or a transport error, ends the
+            // attempt and leaves Send, so Login can be called again.
+            if (reqStatus == ConnState.Send)
+                reqStatus = ConnState.None;
 
             if (msgCode != AlertDataCtrlDef.AlertMsgCode.None)
             {

@@ -67,12 +67,11 @@ namespace NortaRen.Net.Alert
         }
 
         /// <summary>
-        /// This hash comes from the object, not from Key, so hash-based lookups may not match
-        /// instances that Equals calls equal.
+        /// The hash comes from Key, as equality does, so hash-based lookups find equal infos.
         /// </summary>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return Key != null ? Key.GetHashCode() : base.GetHashCode();
         }
 
         /// <summary>

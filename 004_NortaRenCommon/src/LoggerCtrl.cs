@@ -45,7 +45,7 @@ namespace NortaRen.Common
                     // effect here.
                     var curAssem = Assembly.GetAssembly(typeof(LoggerCtrl));
                     const string cfgPath = "NortaRen.Resources.Config.Logger.config";
-                    reader = XmlReader.Create(curAssem.GetManifestResourceStream(cfgPath));
+                    reader = XmlReader.Create(curAssem.GetManifestResourceStream(cfgPath), new XmlReaderSettings { CloseInput = true });
                 }
                 else
                 {
@@ -98,6 +98,10 @@ namespace NortaRen.Common
             catch
             {
 
+            }
+            finally
+            {
+                reader?.Dispose();
             }
         }
 

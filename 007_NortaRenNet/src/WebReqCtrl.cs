@@ -20,12 +20,13 @@ namespace NortaRen.Net
         const int CONNECTION_LIMIT = 100;
 
         WebRequest _Request;
+        WebResponse _Response;
 
         bool bKeepAlive;
 
         /// <summary>
-        /// Returns NotFound when no request has been made yet, or when no HTTP response can be
-        /// obtained for it.
+        /// Returns NotFound when no request has been made yet, or when no HTTP response came for
+        /// it.
         /// </summary>
         public HttpStatusCode StatusCode
         {
@@ -33,15 +34,15 @@ namespace NortaRen.Net
             {
                 if (_Request == null)
                     return HttpStatusCode.NotFound;
-                HttpWebResponse resp = null;
+                HttpWebResponse resp = _Response as HttpWebResponse;
                 try
                 {
-                    resp = GetWebResponse(_Request) as HttpWebResponse;
+                    // A response that WebClient has closed since throws here.
+                    if (resp != null)
+                        return resp.StatusCode;
                 }
                 catch { }
-                if (resp == null)
-                    return HttpStatusCode.NotFound;
-                return resp.StatusCode;
+                return HttpStatusCode.NotFound;
             }
         }
 
@@ -61,7 +62,7 @@ namespace NortaRen.Net
         }
 
         /// <summary>
-        /// The request is kept in _Request so StatusCode can look up its response later.
+        /// The request is kept in _Request; StatusCode reads the response kept by GetWebResponse.
         /// </summary>
         protected override WebRequest GetWebRequest(Uri address)
         {
@@ -86,6 +87,8 @@ namespace NortaRen.Net
                     var keepAlive = aType.GetProperty("HttpBehaviour", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
                     keepAlive.SetValue(servicePoint, (byte)0, null);
                 }
+                // The callback is process-wide: removed first, so every request leaves it there once.
+                ServicePointManager.ServerCertificateValidationCallback -= ValidateRemoteCertificate;
                 ServicePointManager.ServerCertificateValidationCallback += ValidateRemoteCertificate;
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
             }
@@ -94,6 +97,23 @@ namespace NortaRen.Net
                 System.Console.WriteLine("GetWebRequest Exception: " + e.StackTrace);
             }
             return _Request;
+        }
+
+        /// <summary>
+        /// The response, or for an HTTP error the response that the error carries, is kept for
+        /// StatusCode.
+        /// </summary>
+        protected override WebResponse GetWebResponse(WebRequest request, IAsyncResult result)
+        {
+            try
+            {
+                return _Response = base.GetWebResponse(request, result);
+            }
+            catch (WebException e)
+            {
+                _Response = e.Response;
+                throw;
+            }
         }
 
         /// <summary>
@@ -397,7 +417,7 @@ namespace NortaRen.Net
             // string event for this client.
             if (bEnableGZip)
             {
-                WebClient webclient = SendRequestByte(url, param, method);
+                WebClient webclient = SendRequestByte(url, param, method, timeout);
                 if (webclient != null)
                     dictReq.TryAdd(webclient, true);
                 return webclient;
@@ -443,17 +463,15 @@ namespace NortaRen.Net
             {
                 if (arrCookies.Count > 0)
                 {
-                    foreach (var item in arrCookies)
-                    {
-                        // Each stored cookie is added as its own Cookie header value.
-                        // WebHeaderCollection joins repeated values for the same header.
-                        client.Headers.Add(HttpRequestHeader.Cookie, item);
-                    }
+                    // The stored cookies share one Cookie header, separated by "; ". Added one by
+                    // one, WebHeaderCollection would join them with commas.
+                    client.Headers[HttpRequestHeader.Cookie] = string.Join("; ", arrCookies);
                 }
             }
             if (bEnableGZip)
             {
-                client.Headers[HttpRequestHeader.AcceptEncoding] = "gzip, deflate";
+                // Only gzip is decompressed (IsCompressed, DecompressToByte), so only gzip is asked for.
+                client.Headers[HttpRequestHeader.AcceptEncoding] = "gzip";
             }
 
             // A proxy is used only when an address is set and the port lies between 1 and 65534.
@@ -476,12 +494,15 @@ namespace NortaRen.Net
         }
         /// <summary>
         /// The completion handlers are removed before CancelAsync, so cancelling does not raise a
-        /// second completion into the events. Null is ignored.
+        /// second completion into the events. The client's dictReq entry goes too, whichever way
+        /// it ends. Null is ignored.
         /// </summary>
         protected void DestroyWebClient(WebClient client)
         {
             if (client != null)
             {
+                bool bIsResultStr;
+                dictReq.TryRemove(client, out bIsResultStr);
                 client.DownloadProgressChanged -= WebClient_OnProgress;
                 if (bKeepAlive)
                 {

@@ -125,13 +125,23 @@ namespace QuanoLin.Tests
         }
 
         [Fact]
-        public void UriQueryParameterIsReadRawAndRepeatsThrow()
+        public void UriQueryParameterIsReadRawAndARepeatKeepsItsLastValue()
         {
             var uri = new Uri("afetokenpro://reg?d=QjAwMixib2I=&x=1");
             Assert.Equal("QjAwMixib2I=", uri.GetQueryParameter("d"));
             Assert.Null(uri.GetQueryParameter("y"));
             Assert.Null(uri.GetQueryParameter(""));
-            Assert.Throws<ArgumentException>(() => new Uri("http://h/p?a=1&a=2").GetQueryParameter("a"));
+            Assert.Equal("2", new Uri("http://h/p?a=1&b=3&a=2").GetQueryParameter("a"));
+            Assert.Equal("3", new Uri("http://h/p?a=1&b=3&a=2").GetQueryParameter("b"));
+        }
+
+        [Fact]
+        public void SenderInfosOfOneClientAreOneInAHashSet()
+        {
+            var client = new System.Net.WebClient();
+            var sent = new HashSet<AlertSenderInfo> { new AlertSenderInfo(client, 1) };
+            Assert.Contains(new AlertSenderInfo(client, 2), sent);
+            Assert.DoesNotContain(new AlertSenderInfo(new System.Net.WebClient(), 1), sent);
         }
 
         [Fact]

@@ -1,10 +1,15 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Net;
 using System.Text;
 using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.Logging;
 using NortaRen.Common;
 using NortaRen.Net;
 using NortaRen.Net.Alert;
@@ -125,6 +130,10 @@ namespace QuanoLin.Tests
             var wrong = new Client(Domain, "TK-ALICE-01");
             wrong.Ctrl.Login(2, "alice", "nope");
             Assert.Equal(Code.ERR_LoginFail, wrong.Next());
+            // A failed login can be tried again.
+            wrong.Ctrl.Login(2, "alice", "alice-pass");
+            Assert.Equal(Code.LoginRebuild, wrong.Next());
+            Assert.Equal(Code.LoginSuccess, wrong.Next());
 
             var changed = new Client(Domain, "an-old-token");
             changed.Ctrl.Login(3, "bob", "bob-pass");
@@ -168,6 +177,80 @@ namespace QuanoLin.Tests
             Assert.True(errors.TryTake(out int code, TimeSpan.FromSeconds(20)));
             Assert.Equal(404, code);
             Assert.Null(ctrl.SendRequestByte("not a url"));
+            // However many requests went out, the certificate check is registered once.
+            Assert.Single(ServicePointManager.ServerCertificateValidationCallback.GetInvocationList());
+        }
+
+        /// <summary>
+        /// A peer for what the server stand-in has no page for: an error status, the cookies it
+        /// was sent, a text in deflate when the request accepts it, and no answer at all.
+        /// </summary>
+        private static WebApplication StartPeer(int peerPort)
+        {
+            WebApplicationBuilder builder = WebApplication.CreateSlimBuilder();
+            builder.Logging.ClearProviders();
+            builder.WebHost.ConfigureKestrel(options => options.Listen(IPAddress.Loopback, peerPort));
+            WebApplication peer = builder.Build();
+            peer.MapGet("/status/{status}", (int status) => Results.StatusCode(status));
+            peer.MapGet("/cookies", (HttpContext ctx) => ctx.Request.Headers.Cookie.ToString());
+            peer.MapGet("/deflate", (HttpContext ctx) =>
+            {
+                byte[] text = Encoding.UTF8.GetBytes("海港证券");
+                if (!ctx.Request.Headers.AcceptEncoding.ToString().Contains("deflate"))
+                    return Results.Bytes(text, "text/plain; charset=utf-8");
+                var ms = new MemoryStream();
+                using (var deflate = new DeflateStream(ms, CompressionLevel.Optimal, true))
+                    deflate.Write(text, 0, text.Length);
+                ctx.Response.Headers.ContentEncoding = "deflate";
+                return Results.Bytes(ms.ToArray(), "text/plain; charset=utf-8");
+            });
+            RequestDelegate silent = ctx => System.Threading.Tasks.Task.Delay(System.Threading.Timeout.Infinite, ctx.RequestAborted);
+            peer.MapGet("/silent", silent);
+            peer.MapPost("/asdbhandler/{page}", silent);
+            System.Threading.Tasks.Task.Run(() => peer.StartAsync()).Wait();
+            return peer;
+        }
+
+        [Fact]
+        public void WebRequestsKeepTheirTimeoutCookiesStatusAndEncoding()
+        {
+            string peerUrl = "http://localhost:" + TestEnv.FreePort();
+            WebApplication peer = StartPeer(new Uri(peerUrl).Port);
+            try
+            {
+                var ctrl = new WebReqCtrl(30, true);
+                var texts = new BlockingCollection<string>();
+                var errors = new BlockingCollection<int>();
+                ctrl.DidReceivedStringDelegate += (s, c, data) => texts.Add(data);
+                ctrl.DidFailWithErrorDelegate += (s, c, code, msg) => errors.Add(code);
+
+                ctrl.SendRequestByte(peerUrl + "/status/500");
+                Assert.True(errors.TryTake(out int code, TimeSpan.FromSeconds(20)));
+                Assert.Equal(500, code);
+
+                ctrl.SetCookies(new List<string> { "a=1", "b=2" });
+                ctrl.SendRequestString(peerUrl + "/cookies");
+                Assert.True(texts.TryTake(out string cookies, TimeSpan.FromSeconds(20)));
+                Assert.Equal("a=1; b=2", cookies);
+
+                ctrl.SendRequestString(peerUrl + "/deflate");
+                Assert.True(texts.TryTake(out string text, TimeSpan.FromSeconds(20)));
+                Assert.Equal("海港证券", text);
+
+                // A request's own timeout (seconds) wins over the controller's 30.
+                ctrl.SendRequestString(peerUrl + "/silent", timeout: 1);
+                Assert.True(errors.TryTake(out _, TimeSpan.FromSeconds(15)), "no timeout");
+
+                // Login's timeout is in milliseconds.
+                var login = new Client(peerUrl, "TK-ALICE-01");
+                login.Ctrl.Login(5, "alice", "alice-pass", msTO: 2000);
+                Assert.True(login.Codes.TryTake(out Code failed, TimeSpan.FromSeconds(15)), "no login timeout");
+                Assert.Equal(Code.ERR_LoginFail, failed);
+            }
+            finally
+            {
+                System.Threading.Tasks.Task.Run(() => peer.StopAsync()).Wait();
+            }
         }
     }
 }

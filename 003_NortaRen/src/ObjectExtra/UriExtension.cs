@@ -22,8 +22,8 @@ namespace NortaRen.ObjectExtra
 
             while (match.Success)
             {
-                // A repeated key makes Add throw, so the whole call throws.
-                paramaters.Add(match.Groups[1].Value, match.Groups[2].Value);
+                // A repeated key keeps its last value.
+                paramaters[match.Groups[1].Value] = match.Groups[2].Value;
                 match = match.NextMatch();
             }
             string result = null;
