@@ -132,6 +132,7 @@ namespace QuanoLin.Tests
             Assert.False(merged.LongName.Has(Language.English));
             Assert.Equal("新", merged.LongName.ToString(Language.TraditionalChinese));
             Assert.False(Source.IsExistOfflineBroker(new BrokerItem("")));
+            Assert.Contains(new BrokerItem("B001"), new System.Collections.Generic.HashSet<BrokerItem> { merged });
         }
 
         [Fact]

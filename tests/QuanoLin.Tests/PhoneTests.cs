@@ -166,7 +166,10 @@ namespace QuanoLin.Tests
                 string code = Convert.ToBase64String(Encoding.UTF8.GetBytes("B002,bob"));
                 TestEnv.Run(phone, "tap btnReg", "tap btnScan");
                 Assert.IsType<QRScanPage>(phone.FrontPage);
-                TestEnv.Run(phone, "scan afetokenpro://reg?d=" + code);
+                // The camera keeps the code in view and reads it twice; a link may repeat "d".
+                phone.Scan("afetokenpro://reg?d=" + code + "&d=" + code);
+                phone.Scan("afetokenpro://reg?d=" + code + "&d=" + code);
+                phone.Settle();
                 Assert.IsType<TokenRegPage>(phone.FrontPage);
                 Assert.Contains("[entry entBroker] B002", phone.Screen());
                 Assert.Contains("[entry entLogin] bob", phone.Screen());

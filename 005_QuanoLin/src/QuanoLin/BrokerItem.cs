@@ -98,9 +98,8 @@ namespace QuanoLin {
         }
         public override int GetHashCode()
         {
-            // The hash stays on the reference while Equals compares BrokerID. Two equal items can
-            // therefore hash differently, which matters in hashed collections.
-            return base.GetHashCode();
+            // The hash comes from BrokerID, as Equals does, so equal items hash alike.
+            return this.BrokerID != null ? this.BrokerID.GetHashCode() : base.GetHashCode();
         }
 
         public object Clone()

@@ -82,10 +82,9 @@ namespace QuanoLin
                                     System.IO.Directory.CreateDirectory(folderPath);
                                 }
                                 System.IO.File.WriteAllBytes(iconPath, data);
+                                nsIcon = NetState.Connected;
                             }
                             catch { }
-
-                            nsIcon = NetState.Connected;
                         }
                         else
                         {

@@ -52,7 +52,7 @@ namespace QuanoLin
 
         private void WSPage_OnMenuChoice(Object sender, MenuChoice choice, Object reqObj)
         {
-            ProcessMenuChoice(choice, null);
+            ProcessMenuChoice(choice, reqObj);
         }
 
         /////////////////////////////////////////////////////////////////////////////////
@@ -157,6 +157,10 @@ namespace QuanoLin
                 case MenuChoice.TokenList:
                     page = tokenListVC;
                     bRemoveCurr = false;
+                    // The token list is the root page (GotoRootView): it is gone back to, since
+                    // pushing a page that is already on the stack fails.
+                    bInterpret = true;
+                    Device.BeginInvokeOnMainThread(() => Application.Current.MainPage.Navigation.PopToRootAsync(bAnimate));
                     break;
 
                 case MenuChoice.TokenReg:
@@ -176,7 +180,7 @@ namespace QuanoLin
             if (!bInterpret && page != null)
             {
                 page.SetExItem(pgObj);
-                PushWorkspace(page, bRemoveCurr);
+                PushWorkspace(page, bAnimate);
             }
         }
 

@@ -66,9 +66,8 @@ namespace QuanoLin
 
         public override int GetHashCode()
         {
-            // Hashing stays per instance, so two items that compare equal may still hash
-            // differently.
-            return base.GetHashCode();
+            // The hash comes from both IDs, as Equals does, so equal items hash alike.
+            return (BrokerID, LoginID).GetHashCode();
         }
 
         public object Clone()

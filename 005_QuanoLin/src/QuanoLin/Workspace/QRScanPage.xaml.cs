@@ -62,14 +62,23 @@ namespace QuanoLin.Workspace
 
         void ScanView_OnScanResult(ZXing.Result result)
         {
-            string code = ExtractQRCodeString(result?.Text);
-            if (String.IsNullOrEmpty(code))
+            // The camera reports on its own thread and goes on reading while the code is in view:
+            // only the first result is taken, on the main thread, and scanning stops until the
+            // page appears again.
+            Device.BeginInvokeOnMainThread(() =>
             {
-                AlertDialogHandler.ShowGeneralMsg(ResourceEx.LABEL("LBL_ERROR"), ResourceEx.LABEL("LBL_INVALID_QRCODE"));
-            }
-            // This runs after the alert as well, so the previous screen receives null when no
-            // usable code was found.
-            RaiseBack(code);
+                if (!scanView.IsScanning) { return; }
+                scanView.IsScanning = false;
+
+                string code = ExtractQRCodeString(result?.Text);
+                if (String.IsNullOrEmpty(code))
+                {
+                    AlertDialogHandler.ShowGeneralMsg(ResourceEx.LABEL("LBL_ERROR"), ResourceEx.LABEL("LBL_INVALID_QRCODE"));
+                }
+                // This runs after the alert as well, so the previous screen receives null when no
+                // usable code was found.
+                RaiseBack(code);
+            });
         }
 
         void OnBtn_Back(object sender, EventArgs e)

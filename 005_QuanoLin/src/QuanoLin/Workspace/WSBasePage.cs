@@ -1,4 +1,5 @@
 using System;
+using System.Threading.Tasks;
 using NortaRen.Common;
 using NortaRen.Definition;
 using NortaRen.Extension;
@@ -138,23 +139,25 @@ namespace QuanoLin.Workspace
             }
         }
 
-        protected void PopAllContentPages()
+        protected async Task PopAllContentPages()
         {
             if (!Navigation.IsExist(this)) { return; }
 
             while (!Navigation.IsLast(this))
             {
+                // A pop may finish later (animation, a navigation still under way): each one is
+                // awaited before the stack is checked again, and a failed one ends the loop.
                 try
                 {
-                    Navigation.PopAsync(false);
+                    await Navigation.PopAsync(false);
                 }
-                catch { }
+                catch { break; }
             }
         }
 
-        protected void RaiseBack(Object exItem = null)
+        protected async void RaiseBack(Object exItem = null)
         {
-            PopAllContentPages();
+            await PopAllContentPages();
             WSBackDelegate?.Invoke(this, exItem);
         }
 
