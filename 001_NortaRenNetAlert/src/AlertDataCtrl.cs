@@ -429,10 +429,10 @@ namespace NortaRen.Net.Alert
                 var dict = obj.GetMembers(0);
                 if (dict != null && dict.Count > 0)
                 {
-                    // The indexer assumes msg_code and msg_info are present in the first member
-                    // set.
-                    obj.ErrCode = GetErrorCode(dict["msg_code"]);
-                    obj.ErrMessage = dict["msg_info"];
+                    // A member missing from the first member set reads as null; GetErrorCode
+                    // turns a missing msg_code into int.MinValue.
+                    obj.ErrCode = GetErrorCode(dict.TryGetValue("msg_code", out string code) ? code : null);
+                    obj.ErrMessage = dict.TryGetValue("msg_info", out string info) ? info : null;
 
                     switch (obj.ErrCode)
                     {
@@ -442,10 +442,10 @@ namespace NortaRen.Net.Alert
                         // ChangeToken.
                         case 20001:
                             {
-                                string tokenNew = dict["token"];
+                                string tokenNew = dict.TryGetValue("token", out string token) ? token : null;
                                 // A missing token counts as unchanged.
                                 bool bSameToken = (tokenNew == null) || tokenNew.Equals(sToken);
-                                sSessionID = dict["session_id"];
+                                sSessionID = dict.TryGetValue("session_id", out string session) ? session : null;
 
                                 reqStatus = ConnState.UpdateToken;
                                 msgCode = bSameToken ? AlertDataCtrlDef.AlertMsgCode.LoginRebuild : AlertDataCtrlDef.AlertMsgCode.LoginTokenChg;
@@ -502,8 +502,8 @@ namespace NortaRen.Net.Alert
                 var dict = obj.GetMembers(0);
                 if (dict != null && dict.Count > 0)
                 {
-                    obj.ErrCode = GetErrorCode(dict["msg_code"]);
-                    obj.ErrMessage = dict["msg_info"];
+                    obj.ErrCode = GetErrorCode(dict.TryGetValue("msg_code", out string code) ? code : null);
+                    obj.ErrMessage = dict.TryGetValue("msg_info", out string info) ? info : null;
                 }
             }
 

@@ -6,6 +6,7 @@ using System.IO.Compression;
 using System.Linq;
 using System.Net;
 using System.Text;
+using System.Xml.Linq;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
@@ -207,6 +208,14 @@ namespace QuanoLin.Tests
             RequestDelegate silent = ctx => System.Threading.Tasks.Task.Delay(System.Threading.Timeout.Infinite, ctx.RequestAborted);
             peer.MapGet("/silent", silent);
             peer.MapPost("/asdbhandler/{page}", silent);
+            // The alert server's answers without the token member.
+            var alerts = new AlertStubServer(Path.Combine(AppContext.BaseDirectory, "data"));
+            peer.MapPost("/notoken/asdbhandler/{page}", async (HttpContext ctx) =>
+            {
+                var answer = alerts.Answer(await new StreamReader(ctx.Request.Body, Encoding.UTF8).ReadToEndAsync());
+                answer.Descendants("member").Where(m => (string)m.Attribute("key") == "token").Remove();
+                return Results.Text(answer.ToString(), "text/xml; charset=utf-8");
+            });
             System.Threading.Tasks.Task.Run(() => peer.StartAsync()).Wait();
             return peer;
         }
@@ -246,6 +255,12 @@ namespace QuanoLin.Tests
                 login.Ctrl.Login(5, "alice", "alice-pass", msTO: 2000);
                 Assert.True(login.Codes.TryTake(out Code failed, TimeSpan.FromSeconds(15)), "no login timeout");
                 Assert.Equal(Code.ERR_LoginFail, failed);
+
+                // A login reply without a token keeps the app's token.
+                var noToken = new Client(peerUrl + "/notoken", "TK-ALICE-01");
+                noToken.Ctrl.Login(6, "alice", "alice-pass");
+                Assert.Equal(Code.LoginRebuild, noToken.Next());
+                Assert.Equal(Code.LoginSuccess, noToken.Next());
             }
             finally
             {
