@@ -8,9 +8,7 @@ using System.Net;
 using System.Text;
 using System.Xml.Linq;
 using Microsoft.AspNetCore.Builder;
-using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
-using Microsoft.Extensions.Logging;
 using NortaRen.Common;
 using NortaRen.Net;
 using NortaRen.Net.Alert;
@@ -37,6 +35,7 @@ namespace QuanoLin.Tests
         public ServerTests()
         {
             server = AlertStubServer.Build(port, Path.Combine(AppContext.BaseDirectory, "data"));
+            MapTestPages(server);
             System.Threading.Tasks.Task.Run(() => server.StartAsync()).Wait();
         }
 
@@ -183,18 +182,15 @@ namespace QuanoLin.Tests
         }
 
         /// <summary>
-        /// A peer for what the server stand-in has no page for: an error status, the cookies it
-        /// was sent, a text in deflate when the request accepts it, and no answer at all.
+        /// Pages the server stand-in has no need of, for the web-request cases: an error status,
+        /// the cookies it was sent, a text in deflate when the request accepts it, and no answer
+        /// at all.
         /// </summary>
-        private static WebApplication StartPeer(int peerPort)
+        private static void MapTestPages(WebApplication app)
         {
-            WebApplicationBuilder builder = WebApplication.CreateSlimBuilder();
-            builder.Logging.ClearProviders();
-            builder.WebHost.ConfigureKestrel(options => options.Listen(IPAddress.Loopback, peerPort));
-            WebApplication peer = builder.Build();
-            peer.MapGet("/status/{status}", (int status) => Results.StatusCode(status));
-            peer.MapGet("/cookies", (HttpContext ctx) => ctx.Request.Headers.Cookie.ToString());
-            peer.MapGet("/deflate", (HttpContext ctx) =>
+            app.MapGet("/status/{status}", (int status) => Results.StatusCode(status));
+            app.MapGet("/cookies", (HttpContext ctx) => ctx.Request.Headers.Cookie.ToString());
+            app.MapGet("/deflate", (HttpContext ctx) =>
             {
                 byte[] text = Encoding.UTF8.GetBytes("海港证券");
                 if (!ctx.Request.Headers.AcceptEncoding.ToString().Contains("deflate"))
@@ -206,66 +202,55 @@ namespace QuanoLin.Tests
                 return Results.Bytes(ms.ToArray(), "text/plain; charset=utf-8");
             });
             RequestDelegate silent = ctx => System.Threading.Tasks.Task.Delay(System.Threading.Timeout.Infinite, ctx.RequestAborted);
-            peer.MapGet("/silent", silent);
-            peer.MapPost("/asdbhandler/{page}", silent);
+            app.MapGet("/silent", silent);
+            app.MapPost("/silent/asdbhandler/{page}", silent);
             // The alert server's answers without the token member.
             var alerts = new AlertStubServer(Path.Combine(AppContext.BaseDirectory, "data"));
-            peer.MapPost("/notoken/asdbhandler/{page}", async (HttpContext ctx) =>
+            app.MapPost("/notoken/asdbhandler/{page}", async (HttpContext ctx) =>
             {
                 var answer = alerts.Answer(await new StreamReader(ctx.Request.Body, Encoding.UTF8).ReadToEndAsync());
                 answer.Descendants("member").Where(m => (string)m.Attribute("key") == "token").Remove();
                 return Results.Text(answer.ToString(), "text/xml; charset=utf-8");
             });
-            System.Threading.Tasks.Task.Run(() => peer.StartAsync()).Wait();
-            return peer;
         }
 
         [Fact]
         public void WebRequestsKeepTheirTimeoutCookiesStatusAndEncoding()
         {
-            string peerUrl = "http://localhost:" + TestEnv.FreePort();
-            WebApplication peer = StartPeer(new Uri(peerUrl).Port);
-            try
-            {
-                var ctrl = new WebReqCtrl(30, true);
-                var texts = new BlockingCollection<string>();
-                var errors = new BlockingCollection<int>();
-                ctrl.DidReceivedStringDelegate += (s, c, data) => texts.Add(data);
-                ctrl.DidFailWithErrorDelegate += (s, c, code, msg) => errors.Add(code);
+            var ctrl = new WebReqCtrl(30, true);
+            var texts = new BlockingCollection<string>();
+            var errors = new BlockingCollection<int>();
+            ctrl.DidReceivedStringDelegate += (s, c, data) => texts.Add(data);
+            ctrl.DidFailWithErrorDelegate += (s, c, code, msg) => errors.Add(code);
 
-                ctrl.SendRequestByte(peerUrl + "/status/500");
-                Assert.True(errors.TryTake(out int code, TimeSpan.FromSeconds(20)));
-                Assert.Equal(500, code);
+            ctrl.SendRequestByte(Domain + "/status/500");
+            Assert.True(errors.TryTake(out int code, TimeSpan.FromSeconds(20)));
+            Assert.Equal(500, code);
 
-                ctrl.SetCookies(new List<string> { "a=1", "b=2" });
-                ctrl.SendRequestString(peerUrl + "/cookies");
-                Assert.True(texts.TryTake(out string cookies, TimeSpan.FromSeconds(20)));
-                Assert.Equal("a=1; b=2", cookies);
+            ctrl.SetCookies(new List<string> { "a=1", "b=2" });
+            ctrl.SendRequestString(Domain + "/cookies");
+            Assert.True(texts.TryTake(out string cookies, TimeSpan.FromSeconds(20)));
+            Assert.Equal("a=1; b=2", cookies);
 
-                ctrl.SendRequestString(peerUrl + "/deflate");
-                Assert.True(texts.TryTake(out string text, TimeSpan.FromSeconds(20)));
-                Assert.Equal("海港证券", text);
+            ctrl.SendRequestString(Domain + "/deflate");
+            Assert.True(texts.TryTake(out string text, TimeSpan.FromSeconds(20)));
+            Assert.Equal("海港证券", text);
 
-                // A request's own timeout (seconds) wins over the controller's 30.
-                ctrl.SendRequestString(peerUrl + "/silent", timeout: 1);
-                Assert.True(errors.TryTake(out _, TimeSpan.FromSeconds(15)), "no timeout");
+            // A request's own timeout (seconds) wins over the controller's 30.
+            ctrl.SendRequestString(Domain + "/silent", timeout: 1);
+            Assert.True(errors.TryTake(out _, TimeSpan.FromSeconds(15)), "no timeout");
 
-                // Login's timeout is in milliseconds.
-                var login = new Client(peerUrl, "TK-ALICE-01");
-                login.Ctrl.Login(5, "alice", "alice-pass", msTO: 2000);
-                Assert.True(login.Codes.TryTake(out Code failed, TimeSpan.FromSeconds(15)), "no login timeout");
-                Assert.Equal(Code.ERR_LoginFail, failed);
+            // Login's timeout is in milliseconds.
+            var login = new Client(Domain + "/silent", "TK-ALICE-01");
+            login.Ctrl.Login(5, "alice", "alice-pass", msTO: 2000);
+            Assert.True(login.Codes.TryTake(out Code failed, TimeSpan.FromSeconds(15)), "no login timeout");
+            Assert.Equal(Code.ERR_LoginFail, failed);
 
-                // A login reply without a token keeps the app's token.
-                var noToken = new Client(peerUrl + "/notoken", "TK-ALICE-01");
-                noToken.Ctrl.Login(6, "alice", "alice-pass");
-                Assert.Equal(Code.LoginRebuild, noToken.Next());
-                Assert.Equal(Code.LoginSuccess, noToken.Next());
-            }
-            finally
-            {
-                System.Threading.Tasks.Task.Run(() => peer.StopAsync()).Wait();
-            }
+            // A login reply without a token keeps the app's token.
+            var noToken = new Client(Domain + "/notoken", "TK-ALICE-01");
+            noToken.Ctrl.Login(6, "alice", "alice-pass");
+            Assert.Equal(Code.LoginRebuild, noToken.Next());
+            Assert.Equal(Code.LoginSuccess, noToken.Next());
         }
     }
 }
