@@ -11,8 +11,8 @@ example=false
 if [ "${1:-}" = "--example" ]; then
   shift
   example=true
-  project="$here/../003_NortaRen/example/NortaRen.Example.csproj"
-  program="$here/../003_NortaRen/example/bin/Debug/net10.0/NortaRen.Example.dll"
+  project="$here/../NortaRen.Example/NortaRen.Example.csproj"
+  program="$here/../NortaRen.Example/bin/Debug/net10.0/NortaRen.Example.dll"
 else
   project="$here/Phone/Phone.csproj"
   program="$here/Phone/bin/Debug/net10.0/Phone.dll"
