@@ -132,7 +132,7 @@ namespace QuanoLin.Handler
         private static List<BrokerItem> ParseBrokerList(byte[] data)
         {
             AlertMsgObj obj = AlertMsgParser.ParseMsg(ref data);
-            if (obj == null || obj.MsgType != AlertMsgDef.AlertMsgType.API_GetBrokerList)
+            if (obj == null || obj.MsgType != AlertMsgDef.AlertMsgType.BrokerList)
                 return null;
 
             List<BrokerItem> brokers = new List<BrokerItem>();

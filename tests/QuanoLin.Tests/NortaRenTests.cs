@@ -64,7 +64,7 @@ namespace QuanoLin.Tests
         [Fact]
         public void GeneratedMessageParsesBackOnlyAsAResponse()
         {
-            var obj = new AlertMsgObj(AlertMsgDef.AlertMsgType.API_GetBrokerList) { UserID = "alice", SessionID = "S1" };
+            var obj = new AlertMsgObj(AlertMsgDef.AlertMsgType.BrokerList) { UserID = "alice", SessionID = "S1" };
             obj.AddMember(AlertMsgDef.AlertKEY.TRADE_BROKER_ID, "B001");
             obj.AddMember(AlertMsgDef.AlertKEY.COMPANY_TC, "海港證券");
             obj.AddMember(AlertMsgDef.AlertKEY.TRADE_BROKER_ID, "B002", 1);
@@ -75,13 +75,13 @@ namespace QuanoLin.Tests
 
             data = Encoding.UTF8.GetBytes(request.Replace("<msg_type>request</msg_type>", "<msg_type>response</msg_type>"));
             AlertMsgObj parsed = AlertMsgParser.ParseMsg(ref data);
-            Assert.Equal(AlertMsgDef.AlertMsgType.API_GetBrokerList, parsed.MsgType);
+            Assert.Equal(AlertMsgDef.AlertMsgType.BrokerList, parsed.MsgType);
             Assert.Equal(2, parsed.Items.Count);
             Assert.Equal("海港證券", parsed.GetMembers(0)[AlertMsgDef.AlertKEY.COMPANY_TC]);
             Assert.Equal("B002", parsed.GetMembers(1)[AlertMsgDef.AlertKEY.TRADE_BROKER_ID]);
 
             data = Encoding.UTF8.GetBytes(request.Replace("request", "response").Replace("api_user_get_broker_list", "api_unknown"));
-            Assert.Equal(AlertMsgDef.AlertMsgType.Undefined, AlertMsgParser.ParseMsg(ref data).MsgType);
+            Assert.Equal(AlertMsgDef.AlertMsgType.None, AlertMsgParser.ParseMsg(ref data).MsgType);
         }
 
         [Fact]

@@ -142,9 +142,9 @@ namespace QuanoLin.Tests
             Assert.Equal(Code.LoginSuccess, changed.Next());
 
             // The server ends the first session; its next request reports the invalid session.
-            var logout = new AlertMsgObj(AlertMsgDef.AlertMsgType.API_Logout) { UserID = "alice", SessionID = session };
+            var logout = new AlertMsgObj(AlertMsgDef.AlertMsgType.Logout) { UserID = "alice", SessionID = session };
             new WebClient().UploadString(Domain + "/asdbhandler/UserLogout.aspx", "xml=" + AlertMsgGenerator.GenMsg(logout));
-            same.Ctrl.SendMsg(1, new AlertMsgObj(AlertMsgDef.AlertMsgType.MAPI_GetUserAlerts));
+            same.Ctrl.SendMsg(1, new AlertMsgObj(AlertMsgDef.AlertMsgType.UserAlerts));
             Assert.Equal(Code.ERR_InvalidSession, same.Next());
 
             var noDomain = new Client(null, null);
@@ -166,7 +166,7 @@ namespace QuanoLin.Tests
             Assert.NotNull(ctrl.SendRequestByte(Domain + "/ASDBHandler/UserGetBrokerList2.aspx"));
             Assert.True(bytes.TryTake(out byte[] data, TimeSpan.FromSeconds(20)));
             AlertMsgObj reply = AlertMsgParser.ParseMsg(ref data);
-            Assert.Equal(AlertMsgDef.AlertMsgType.API_GetBrokerList, reply.MsgType);
+            Assert.Equal(AlertMsgDef.AlertMsgType.BrokerList, reply.MsgType);
             Assert.Equal(3, reply.Items.Count);
 
             Assert.NotNull(ctrl.SendRequestString(Domain + "/ASDBHandler/UserGetBrokerList2.aspx"));

@@ -166,7 +166,7 @@ namespace NortaRen.Net.Alert
                 AlertMsgObj errObj = null;
                 if (!string.IsNullOrEmpty(strErr))
                 {
-                    errObj = new AlertMsgObj(AlertMsgDef.AlertMsgType.API_LogonAndCreate);
+                    errObj = new AlertMsgObj(AlertMsgDef.AlertMsgType.CreateAcct);
                     errObj.ErrMessage = strErr;
                 }
                 MessageDelegate?.Invoke(this, senderID, msgCode, errObj);
@@ -198,7 +198,7 @@ namespace NortaRen.Net.Alert
             }
             else
             {
-                AlertMsgObj obj = new AlertMsgObj(AlertMsgDef.AlertMsgType.FE_UpdateAppToken);
+                AlertMsgObj obj = new AlertMsgObj(AlertMsgDef.AlertMsgType.UpdateToken);
                 SendMsg(senderID, obj);
             }
         }
@@ -213,7 +213,7 @@ namespace NortaRen.Net.Alert
             // anyway.
             if (reqStatus == ConnState.Connected)
             {
-                SendMsg(0, new AlertMsgObj(AlertMsgDef.AlertMsgType.API_Logout));
+                SendMsg(0, new AlertMsgObj(AlertMsgDef.AlertMsgType.Logout));
             }
 
             DestroyWebClient();
@@ -398,13 +398,13 @@ namespace NortaRen.Net.Alert
 
             switch (senderInfo.MsgType)
             {
-                case AlertMsgDef.AlertMsgType.API_Login:
-                case AlertMsgDef.AlertMsgType.API_LogonAndCreate:
-                case AlertMsgDef.AlertMsgType.API_AccountOTP:
+                case AlertMsgDef.AlertMsgType.Login:
+                case AlertMsgDef.AlertMsgType.CreateAcct:
+                case AlertMsgDef.AlertMsgType.VerifyOTPCreateAcct:
                     ProcessLogin(obj);
                     break;
                 case AlertMsgDef.AlertMsgType.None:
-                case AlertMsgDef.AlertMsgType.API_Logout:
+                case AlertMsgDef.AlertMsgType.Logout:
                     break;
                 default:
                     ProcessMessage(obj);
@@ -423,7 +423,7 @@ namespace NortaRen.Net.Alert
 
             // This is the default outcome when the reply holds no known code. A reply without
             // items is reported as a login or create failure.
-            AlertDataCtrlDef.AlertMsgCode msgCode = (obj.MsgType == AlertMsgDef.AlertMsgType.API_LogonAndCreate) ? AlertDataCtrlDef.AlertMsgCode.ERR_CreateAccount : AlertDataCtrlDef.AlertMsgCode.ERR_LoginFail;
+            AlertDataCtrlDef.AlertMsgCode msgCode = (obj.MsgType == AlertMsgDef.AlertMsgType.CreateAcct) ? AlertDataCtrlDef.AlertMsgCode.ERR_CreateAccount : AlertDataCtrlDef.AlertMsgCode.ERR_LoginFail;
             if (obj.Items.Count > 0)
             {
                 var dict = obj.GetMembers(0);
@@ -453,7 +453,7 @@ namespace NortaRen.Net.Alert
                                 {
                                     DataRespObjDelegate?.Invoke(this, obj.SenderID, obj);
 
-                                    AlertMsgObj updObj = new AlertMsgObj(AlertMsgDef.AlertMsgType.FE_UpdateAppToken);
+                                    AlertMsgObj updObj = new AlertMsgObj(AlertMsgDef.AlertMsgType.UpdateToken);
                                     updObj.StatusCode = 0;
                                     updObj.SenderID = obj.SenderID;
                                     // bResp is false so this internal, simulated reply is not
@@ -509,7 +509,7 @@ namespace NortaRen.Net.Alert
 
             switch (obj.MsgType)
             {
-                case AlertMsgDef.AlertMsgType.FE_UpdateAppToken:
+                case AlertMsgDef.AlertMsgType.UpdateToken:
                     if (reqStatus == ConnState.UpdateToken)
                     {
                         // A failure at any step of the chain raises ERR_LoginFail and leaves
@@ -517,49 +517,49 @@ namespace NortaRen.Net.Alert
                         if (obj.Status)
                         {
                             reqStatus = ConnState.WaitCriteria;
-                            SendMsg(obj.SenderID, new AlertMsgObj(AlertMsgDef.AlertMsgType.MAPI_GetAlertsCriteria));
+                            SendMsg(obj.SenderID, new AlertMsgObj(AlertMsgDef.AlertMsgType.Criterions));
                         }
                         else
                             msgCode = AlertDataCtrlDef.AlertMsgCode.ERR_LoginFail;
                     }
                     break;
-                case AlertMsgDef.AlertMsgType.MAPI_GetAlertsCriteria:
+                case AlertMsgDef.AlertMsgType.Criterions:
                     if (reqStatus == ConnState.WaitCriteria)
                     {
                         if (obj.Status)
                         {
                             reqStatus = ConnState.WaitUserInfo;
-                            SendMsg(obj.SenderID, new AlertMsgObj(AlertMsgDef.AlertMsgType.API_GetAccountDetails));
+                            SendMsg(obj.SenderID, new AlertMsgObj(AlertMsgDef.AlertMsgType.UserInfo));
                         }
                         else
                             msgCode = AlertDataCtrlDef.AlertMsgCode.ERR_LoginFail;
                     }
                     break;
-                case AlertMsgDef.AlertMsgType.API_GetAccountDetails:
+                case AlertMsgDef.AlertMsgType.UserInfo:
                     if (reqStatus == ConnState.WaitUserInfo)
                     {
                         if (obj.Status)
                         {
                             reqStatus = ConnState.WaitUserAlert;
-                            SendMsg(obj.SenderID, new AlertMsgObj(AlertMsgDef.AlertMsgType.MAPI_GetUserAlerts));
+                            SendMsg(obj.SenderID, new AlertMsgObj(AlertMsgDef.AlertMsgType.UserAlerts));
                         }
                         else
                             msgCode = AlertDataCtrlDef.AlertMsgCode.ERR_LoginFail;
                     }
                     break;
-                case AlertMsgDef.AlertMsgType.MAPI_GetUserAlerts:
+                case AlertMsgDef.AlertMsgType.UserAlerts:
                     if (reqStatus == ConnState.WaitUserAlert)
                     {
                         if (obj.Status)
                         {
                             reqStatus = ConnState.WaitBrokerList;
-                            SendMsg(obj.SenderID, new AlertMsgObj(AlertMsgDef.AlertMsgType.API_GetBrokerList));
+                            SendMsg(obj.SenderID, new AlertMsgObj(AlertMsgDef.AlertMsgType.BrokerList));
                         }
                         else
                             msgCode = AlertDataCtrlDef.AlertMsgCode.ERR_LoginFail;
                     }
                     break;
-                case AlertMsgDef.AlertMsgType.API_GetBrokerList:
+                case AlertMsgDef.AlertMsgType.BrokerList:
                     // The broker list reply completes login whatever its Status is.
                     if (reqStatus == ConnState.WaitBrokerList)
                     {
@@ -567,9 +567,9 @@ namespace NortaRen.Net.Alert
                         msgCode = AlertDataCtrlDef.AlertMsgCode.LoginSuccess;
                     }
                     break;
-                case AlertMsgDef.AlertMsgType.API_GetHitAlertDetails:
-                case AlertMsgDef.AlertMsgType.API_GetBrokerOTPMessage:
-                case AlertMsgDef.AlertMsgType.API_Broker_Info_get:
+                case AlertMsgDef.AlertMsgType.HitAlerts:
+                case AlertMsgDef.AlertMsgType.BrokerAlerts:
+                case AlertMsgDef.AlertMsgType.RegBrokerList:
                 default:
                     break;
             }
@@ -611,59 +611,59 @@ namespace NortaRen.Net.Alert
 
             switch (msgType)
             {
-                case AlertMsgDef.AlertMsgType.API_Login:
-                    requestPath = "asdbhandler/UserLogon.aspx";
+                case AlertMsgDef.AlertMsgType.Login:
+                    requestPath = AlertDataCtrlDef.URLPATH.USER_LOGIN;
                     break;
-                case AlertMsgDef.AlertMsgType.API_Logout:
-                    requestPath = "asdbhandler/UserLogout.aspx";
+                case AlertMsgDef.AlertMsgType.Logout:
+                    requestPath = AlertDataCtrlDef.URLPATH.USER_LOGOUT;
                     break;
-                case AlertMsgDef.AlertMsgType.API_LogonAndCreate:
-                    requestPath = "asdbhandler/UserLogonAndCreate.aspx";
+                case AlertMsgDef.AlertMsgType.CreateAcct:
+                    requestPath = AlertDataCtrlDef.URLPATH.CREATE_ACCOUNT;
                     break;
-                case AlertMsgDef.AlertMsgType.FE_UpdateAppToken:
-                    requestPath = "asdbhandler/UserUpdateAppToken.aspx";
+                case AlertMsgDef.AlertMsgType.UpdateToken:
+                    requestPath = AlertDataCtrlDef.URLPATH.UPDATE_APP_TOKEN;
                     break;
-                case AlertMsgDef.AlertMsgType.API_Broker_Info_add:
-                    requestPath = "asdbhandler/Broker_Info_add.aspx";
+                case AlertMsgDef.AlertMsgType.RegBroker:
+                    requestPath = AlertDataCtrlDef.URLPATH.REG_BROKER;
                     break;
-                case AlertMsgDef.AlertMsgType.API_Broker_Info_remove:
-                    requestPath = "asdbhandler/Broker_Info_remove.aspx";
+                case AlertMsgDef.AlertMsgType.UnregBroker:
+                    requestPath = AlertDataCtrlDef.URLPATH.UNREG_BROKER;
                     break;
-                case AlertMsgDef.AlertMsgType.API_AccountOTP:
-                    requestPath = "asdbhandler/account_otp_input.aspx";
+                case AlertMsgDef.AlertMsgType.VerifyOTPCreateAcct:
+                    requestPath = AlertDataCtrlDef.URLPATH.VERIFY_OTP_CREATE_ACCOUNT;
                     break;
-                case AlertMsgDef.AlertMsgType.API_BrokerOTP:
-                    requestPath = "asdbhandler/broker_otp_input.aspx";
+                case AlertMsgDef.AlertMsgType.VerifyOTPRegBroker:
+                    requestPath = AlertDataCtrlDef.URLPATH.VERIFY_OTP_REG_BROKER;
                     break;
-                case AlertMsgDef.AlertMsgType.API_CreateUserAlert:
-                    requestPath = "asdbhandler/UserCreateAlert.aspx";
+                case AlertMsgDef.AlertMsgType.CreateUserAlert:
+                    requestPath = AlertDataCtrlDef.URLPATH.CREATE_USER_ALERT;
                     break;
-                case AlertMsgDef.AlertMsgType.API_DelUserAlert:
-                    requestPath = "asdbhandler/UserDeleteAlerts.aspx";
+                case AlertMsgDef.AlertMsgType.DeleteUserAlert:
+                    requestPath = AlertDataCtrlDef.URLPATH.DELETE_USER_ALERT;
                     break;
-                case AlertMsgDef.AlertMsgType.FE_ModifyUserInfo:
-                    requestPath = "asdbhandler/UserUpdateNotifications.aspx";
+                case AlertMsgDef.AlertMsgType.ModifyUserInfo:
+                    requestPath = AlertDataCtrlDef.URLPATH.MODIFY_USER_INFO;
                     break;
-                case AlertMsgDef.AlertMsgType.MAPI_GetAlertsCriteria:
-                    requestPath = "asdbhandler/UserGetAlertFields.aspx";
+                case AlertMsgDef.AlertMsgType.Criterions:
+                    requestPath = AlertDataCtrlDef.URLPATH.GET_CRITERIONS;
                     break;
-                case AlertMsgDef.AlertMsgType.API_GetHitAlertDetails:
-                    requestPath = "asdbhandler/UserGetHitAlertDetails.aspx";
+                case AlertMsgDef.AlertMsgType.HitAlerts:
+                    requestPath = AlertDataCtrlDef.URLPATH.GET_HIT_ALERTS;
                     break;
-                case AlertMsgDef.AlertMsgType.API_GetBrokerOTPMessage:
-                    requestPath = "asdbhandler/UserGetOTPMessage.aspx";
+                case AlertMsgDef.AlertMsgType.BrokerAlerts:
+                    requestPath = AlertDataCtrlDef.URLPATH.GET_BROKER_ALERTS;
                     break;
-                case AlertMsgDef.AlertMsgType.MAPI_GetUserAlerts:
-                    requestPath = "asdbhandler/UserGetAlerts.aspx";
+                case AlertMsgDef.AlertMsgType.UserAlerts:
+                    requestPath = AlertDataCtrlDef.URLPATH.GET_USER_ALERTS;
                     break;
-                case AlertMsgDef.AlertMsgType.API_GetBrokerList:
-                    requestPath = "asdbhandler/UserGetBrokerList.aspx";
+                case AlertMsgDef.AlertMsgType.BrokerList:
+                    requestPath = AlertDataCtrlDef.URLPATH.GET_BROKER_LIST;
                     break;
-                case AlertMsgDef.AlertMsgType.API_Broker_Info_get:
-                    requestPath = "asdbhandler/Broker_Info_get.aspx";
+                case AlertMsgDef.AlertMsgType.RegBrokerList:
+                    requestPath = AlertDataCtrlDef.URLPATH.GET_REG_BROKER_LIST;
                     break;
-                case AlertMsgDef.AlertMsgType.API_GetAccountDetails:
-                    requestPath = "asdbhandler/UserDetails.aspx";
+                case AlertMsgDef.AlertMsgType.UserInfo:
+                    requestPath = AlertDataCtrlDef.URLPATH.GET_USER_INFO;
                     break;
             }
 
@@ -728,7 +728,7 @@ namespace NortaRen.Net.Alert
             // Account creation is chosen only when both sms and email are given. With only one of
             // them, a plain login is sent.
             bool bCreateOTP = !string.IsNullOrEmpty(sms) && !string.IsNullOrEmpty(email);
-            AlertMsgObj obj = new AlertMsgObj(bCreateOTP ? AlertMsgDef.AlertMsgType.API_LogonAndCreate : AlertMsgDef.AlertMsgType.API_Login);
+            AlertMsgObj obj = new AlertMsgObj(bCreateOTP ? AlertMsgDef.AlertMsgType.CreateAcct : AlertMsgDef.AlertMsgType.Login);
             obj.UserID = uid;
             obj.Password = pwd;
 

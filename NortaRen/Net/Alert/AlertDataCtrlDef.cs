@@ -33,9 +33,8 @@ namespace NortaRen.Net.Alert
         #region Constant
 
         /// <summary>
-        /// These paths are relative to the domain passed to UpdateParams. They must stay in step
-        /// with the paths in AlertDataCtrl.GetRequestUrl, which are written there separately. The
-        /// trailing comments give the msg_id sent with each one.
+        /// These paths are relative to the domain passed to UpdateParams; AlertDataCtrl.GetRequestUrl
+        /// picks one for each message type. The trailing comments give the msg_id sent with each one.
         /// </summary>
         public static class URLPATH
         {

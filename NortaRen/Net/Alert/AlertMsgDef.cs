@@ -216,45 +216,6 @@ namespace NortaRen.Net.Alert
             RegBrokerList,
             BrokerList,
             UserInfo,
-
-            // The same types under the names the generator, the parser and AlertDataCtrl use
-            // (msg_id in the comments).
-            Undefined = None,
-            API_Login = Login,                              // api_logon
-            Logon = Login,
-            API_Logout = Logout,                            // api_logout
-            API_LogonAndCreate = CreateAcct,                // api_logon_create_account
-            LogonCreateAccount = CreateAcct,
-            FE_UpdateAppToken = UpdateToken,                // fe_update_app_token
-            UpdateAppToken = UpdateToken,
-            API_Broker_Info_add = RegBroker,                // api_broker_info_add
-            AddBroker = RegBroker,
-            API_Broker_Info_remove = UnregBroker,           // api_broker_info_remove
-            RemoveBroker = UnregBroker,
-            API_AccountOTP = VerifyOTPCreateAcct,           // api_account_otp_input
-            InputAccountOTP = VerifyOTPCreateAcct,
-            API_BrokerOTP = VerifyOTPRegBroker,             // api_broker_otp_input
-            InputBrokerOTP = VerifyOTPRegBroker,
-            API_CreateUserAlert = CreateUserAlert,          // api_create_replace_user_alert
-            CreateReplaceUserAlert = CreateUserAlert,
-            API_DelUserAlert = DeleteUserAlert,             // api_delete_user_alerts
-            DeleteUserAlerts = DeleteUserAlert,
-            FE_ModifyUserInfo = ModifyUserInfo,             // api_update_user_notifications
-            UpdateUserNotifications = ModifyUserInfo,
-            MAPI_GetAlertsCriteria = Criterions,            // mapi_get_alerts_criteria
-            GetAlertsCriteria = Criterions,
-            API_GetHitAlertDetails = HitAlerts,             // mapi_get_hit_alert_details
-            GetHitAlertDetails = HitAlerts,
-            API_GetBrokerOTPMessage = BrokerAlerts,         // api_get_otp_message
-            GetOTPMsg = BrokerAlerts,
-            MAPI_GetUserAlerts = UserAlerts,                // mapi_get_user_alerts
-            GetUserAlert = UserAlerts,
-            API_Broker_Info_get = RegBrokerList,            // api_broker_info_get
-            GetBrokerInfo = RegBrokerList,
-            API_GetBrokerList = BrokerList,                 // api_user_get_broker_list
-            GetBrokers = BrokerList,
-            API_GetAccountDetails = UserInfo,               // api_get_account_details
-            GetAccountDetail = UserInfo,
         }
     }
 }

@@ -57,24 +57,24 @@ namespace NortaRen.Net.Alert
             string tag = null;
             switch (type)
             {
-                case AlertMsgDef.AlertMsgType.API_Login: tag = "api_logon"; break;
-                case AlertMsgDef.AlertMsgType.API_Logout: tag = "api_logout"; break;
-                case AlertMsgDef.AlertMsgType.API_LogonAndCreate: tag = "api_logon_create_account"; break;
-                case AlertMsgDef.AlertMsgType.API_Broker_Info_add: tag = "api_broker_info_add"; break;
-                case AlertMsgDef.AlertMsgType.API_Broker_Info_remove: tag = "api_broker_info_remove"; break;
-                case AlertMsgDef.AlertMsgType.API_AccountOTP: tag = "api_account_otp_input"; break;
-                case AlertMsgDef.AlertMsgType.API_BrokerOTP: tag = "api_broker_otp_input"; break;
-                case AlertMsgDef.AlertMsgType.API_CreateUserAlert: tag = "api_create_replace_user_alert"; break;
-                case AlertMsgDef.AlertMsgType.API_DelUserAlert: tag = "api_delete_user_alerts"; break;
-                case AlertMsgDef.AlertMsgType.FE_ModifyUserInfo: tag = "api_update_user_notifications"; break;
-                case AlertMsgDef.AlertMsgType.MAPI_GetAlertsCriteria: tag = "mapi_get_alerts_criteria"; break;
-                case AlertMsgDef.AlertMsgType.API_GetHitAlertDetails: tag = "mapi_get_hit_alert_details"; break;
-                case AlertMsgDef.AlertMsgType.API_GetBrokerOTPMessage: tag = "api_get_otp_message"; break;
-                case AlertMsgDef.AlertMsgType.MAPI_GetUserAlerts: tag = "mapi_get_user_alerts"; break;
-                case AlertMsgDef.AlertMsgType.API_GetBrokerList: tag = "api_user_get_broker_list"; break;
-                case AlertMsgDef.AlertMsgType.API_Broker_Info_get: tag = "api_broker_info_get"; break;
-                case AlertMsgDef.AlertMsgType.API_GetAccountDetails: tag = "api_get_account_details"; break;
-                case AlertMsgDef.AlertMsgType.FE_UpdateAppToken: tag = "fe_update_app_token"; break;
+                case AlertMsgDef.AlertMsgType.Login: tag = "api_logon"; break;
+                case AlertMsgDef.AlertMsgType.Logout: tag = "api_logout"; break;
+                case AlertMsgDef.AlertMsgType.CreateAcct: tag = "api_logon_create_account"; break;
+                case AlertMsgDef.AlertMsgType.RegBroker: tag = "api_broker_info_add"; break;
+                case AlertMsgDef.AlertMsgType.UnregBroker: tag = "api_broker_info_remove"; break;
+                case AlertMsgDef.AlertMsgType.VerifyOTPCreateAcct: tag = "api_account_otp_input"; break;
+                case AlertMsgDef.AlertMsgType.VerifyOTPRegBroker: tag = "api_broker_otp_input"; break;
+                case AlertMsgDef.AlertMsgType.CreateUserAlert: tag = "api_create_replace_user_alert"; break;
+                case AlertMsgDef.AlertMsgType.DeleteUserAlert: tag = "api_delete_user_alerts"; break;
+                case AlertMsgDef.AlertMsgType.ModifyUserInfo: tag = "api_update_user_notifications"; break;
+                case AlertMsgDef.AlertMsgType.Criterions: tag = "mapi_get_alerts_criteria"; break;
+                case AlertMsgDef.AlertMsgType.HitAlerts: tag = "mapi_get_hit_alert_details"; break;
+                case AlertMsgDef.AlertMsgType.BrokerAlerts: tag = "api_get_otp_message"; break;
+                case AlertMsgDef.AlertMsgType.UserAlerts: tag = "mapi_get_user_alerts"; break;
+                case AlertMsgDef.AlertMsgType.BrokerList: tag = "api_user_get_broker_list"; break;
+                case AlertMsgDef.AlertMsgType.RegBrokerList: tag = "api_broker_info_get"; break;
+                case AlertMsgDef.AlertMsgType.UserInfo: tag = "api_get_account_details"; break;
+                case AlertMsgDef.AlertMsgType.UpdateToken: tag = "fe_update_app_token"; break;
             }
 
             // Unmapped types produce an empty msg_id element rather than no element.

@@ -31,7 +31,7 @@ namespace NortaRen.Net.Alert
                         if (msgType == "response")
                         {
                             string msgID = xHeader.GetString("msg_id");
-                            // An unknown msg_id still builds an object, typed Undefined, so the
+                            // An unknown msg_id still builds an object, typed None, so the
                             // caller can inspect RawData.
                             AlertMsgDef.AlertMsgType type = GetMsgType(msgID);
 
@@ -75,68 +75,68 @@ namespace NortaRen.Net.Alert
         #region Private Function
         /// <summary>
         /// Maps the wire msg_id to a message type by exact, case-sensitive match. Null, empty or
-        /// unlisted ids give Undefined.
+        /// unlisted ids give None.
         /// </summary>
         private static AlertMsgDef.AlertMsgType GetMsgType(string data)
         {
-            if (string.IsNullOrEmpty(data)) return AlertMsgDef.AlertMsgType.Undefined;
+            if (string.IsNullOrEmpty(data)) return AlertMsgDef.AlertMsgType.None;
 
-            AlertMsgDef.AlertMsgType retVal = AlertMsgDef.AlertMsgType.Undefined;
+            AlertMsgDef.AlertMsgType retVal = AlertMsgDef.AlertMsgType.None;
             switch (data)
             {
                 case "api_logon":
-                    retVal = AlertMsgDef.AlertMsgType.Logon;
+                    retVal = AlertMsgDef.AlertMsgType.Login;
                     break;
                 case "api_logout":
                     retVal = AlertMsgDef.AlertMsgType.Logout;
                     break;
                 case "api_logon_create_account":
-                    retVal = AlertMsgDef.AlertMsgType.LogonCreateAccount;
+                    retVal = AlertMsgDef.AlertMsgType.CreateAcct;
                     break;
                 case "fe_update_app_token":
-                    retVal = AlertMsgDef.AlertMsgType.UpdateAppToken;
+                    retVal = AlertMsgDef.AlertMsgType.UpdateToken;
                     break;
                 case "api_broker_info_add":
-                    retVal = AlertMsgDef.AlertMsgType.AddBroker;
+                    retVal = AlertMsgDef.AlertMsgType.RegBroker;
                     break;
                 case "api_broker_info_remove":
-                    retVal = AlertMsgDef.AlertMsgType.RemoveBroker;
+                    retVal = AlertMsgDef.AlertMsgType.UnregBroker;
                     break;
                 case "api_account_otp_input":
-                    retVal = AlertMsgDef.AlertMsgType.InputAccountOTP;
+                    retVal = AlertMsgDef.AlertMsgType.VerifyOTPCreateAcct;
                     break;
                 case "api_broker_otp_input":
-                    retVal = AlertMsgDef.AlertMsgType.InputBrokerOTP;
+                    retVal = AlertMsgDef.AlertMsgType.VerifyOTPRegBroker;
                     break;
                 case "api_create_replace_user_alert":
-                    retVal = AlertMsgDef.AlertMsgType.CreateReplaceUserAlert;
+                    retVal = AlertMsgDef.AlertMsgType.CreateUserAlert;
                     break;
                 case "api_delete_user_alerts":
-                    retVal = AlertMsgDef.AlertMsgType.DeleteUserAlerts;
+                    retVal = AlertMsgDef.AlertMsgType.DeleteUserAlert;
                     break;
                 case "api_update_user_notifications":
-                    retVal = AlertMsgDef.AlertMsgType.UpdateUserNotifications;
+                    retVal = AlertMsgDef.AlertMsgType.ModifyUserInfo;
                     break;
                 case "mapi_get_alerts_criteria":
-                    retVal = AlertMsgDef.AlertMsgType.GetAlertsCriteria;
+                    retVal = AlertMsgDef.AlertMsgType.Criterions;
                     break;
                 case "mapi_get_hit_alert_details":
-                    retVal = AlertMsgDef.AlertMsgType.GetHitAlertDetails;
+                    retVal = AlertMsgDef.AlertMsgType.HitAlerts;
                     break;
                 case "api_get_otp_message":
-                    retVal = AlertMsgDef.AlertMsgType.GetOTPMsg;
+                    retVal = AlertMsgDef.AlertMsgType.BrokerAlerts;
                     break;
                 case "mapi_get_user_alerts":
-                    retVal = AlertMsgDef.AlertMsgType.GetUserAlert;
+                    retVal = AlertMsgDef.AlertMsgType.UserAlerts;
                     break;
                 case "api_user_get_broker_list":
-                    retVal = AlertMsgDef.AlertMsgType.GetBrokers;
+                    retVal = AlertMsgDef.AlertMsgType.BrokerList;
                     break;
                 case "api_broker_info_get":
-                    retVal = AlertMsgDef.AlertMsgType.GetBrokerInfo;
+                    retVal = AlertMsgDef.AlertMsgType.RegBrokerList;
                     break;
                 case "api_get_account_details":
-                    retVal = AlertMsgDef.AlertMsgType.GetAccountDetail;
+                    retVal = AlertMsgDef.AlertMsgType.UserInfo;
                     break;
             }
 

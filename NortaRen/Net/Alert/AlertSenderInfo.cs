@@ -36,7 +36,7 @@ namespace NortaRen.Net.Alert
         {
             InitData();
         }
-        public AlertSenderInfo(WebClient key, int senderID = int.MinValue, AlertMsgDef.AlertMsgType msgType = AlertMsgDef.AlertMsgType.Undefined)
+        public AlertSenderInfo(WebClient key, int senderID = int.MinValue, AlertMsgDef.AlertMsgType msgType = AlertMsgDef.AlertMsgType.None)
         {
             InitData();
             Key = key;
