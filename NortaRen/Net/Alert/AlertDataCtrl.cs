@@ -750,7 +750,7 @@ namespace NortaRen.Net.Alert
             AlertSenderInfo info = null;
             try
             {
-                dictERI.TryGetValue(client, out info);
+                dictSenderInfo.TryGetValue(client, out info);
             }
             catch
             {
@@ -773,7 +773,7 @@ namespace NortaRen.Net.Alert
             {
                 // ConcurrentDictionary lets the WebReqCtrl callback threads read this while the
                 // caller adds to it.
-                dictERI.AddOrUpdate(client, si, (key, old) => si);
+                dictSenderInfo.AddOrUpdate(client, si, (key, old) => si);
             }
             catch
             {
@@ -785,12 +785,12 @@ namespace NortaRen.Net.Alert
             if (client == null)
                 return;
 
-            if (dictERI.ContainsKey(client))
+            if (dictSenderInfo.ContainsKey(client))
             {
                 try
                 {
                     AlertSenderInfo old;
-                    dictERI.TryRemove(client, out old);
+                    dictSenderInfo.TryRemove(client, out old);
                 }
                 catch
                 {
@@ -804,16 +804,16 @@ namespace NortaRen.Net.Alert
         /// </summary>
         private void ClearSenderInfo()
         {
-            if (dictERI.Count > 0)
+            if (dictSenderInfo.Count > 0)
             {
-                foreach (var row in dictERI)
+                foreach (var row in dictSenderInfo)
                 {
                     WebClient client = row.Key as WebClient;
                     if (reqCtrl != null)
                         reqCtrl.CancelSendRequest(client);
                 }
 
-                dictERI.Clear();
+                dictSenderInfo.Clear();
             }
         }
 
@@ -843,7 +843,7 @@ namespace NortaRen.Net.Alert
         private ConnState reqStatus = ConnState.None;
 
         // Data variable
-        private readonly ConcurrentDictionary<object, AlertSenderInfo> dictERI = new ConcurrentDictionary<object, AlertSenderInfo>();     // client => AlertSenderInfo
+        private readonly ConcurrentDictionary<object, AlertSenderInfo> dictSenderInfo = new ConcurrentDictionary<object, AlertSenderInfo>();     // client => AlertSenderInfo
 
         // Timer
         private System.Timers.Timer timer_CheckEvent = null;
