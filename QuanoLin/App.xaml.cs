@@ -191,7 +191,7 @@ namespace QuanoLin {
         private void ReloadResource()
         {
             Language lang = (commSource.LastLang != Language.MATCH_APP) ? commSource.LastLang : Language.SIMP_CHINESE;
-            Theme  theme = (commSource.LastTheme != Theme.Undefined) ? commSource.LastTheme : Theme.Light;
+            Theme  theme = (commSource.LastTheme != Theme.None) ? commSource.LastTheme : Theme.White;
 
             CommRes.UpdateAssemby((Type) null, typeof(QuanoLin.App));    // Common.BaseAssembly如實作被修改則不應再設定
             CommRes.CustResName = "Assets";     // 只要客戶端的專案名稱有更動,就需要進行設定

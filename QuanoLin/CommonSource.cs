@@ -78,7 +78,7 @@ namespace QuanoLin
 
         public Language LastLang = Language.NA;
 
-        public Theme LastTheme = Theme.NA;
+        public Theme LastTheme = Theme.None;
 
         public string AlertDomainUrl = null;
         #endregion
@@ -106,7 +106,7 @@ namespace QuanoLin
         public virtual void Clear()
         {
             LastLang = Language.NA;
-            LastTheme = Theme.NA;
+            LastTheme = Theme.None;
 
             ClearToken();
             ClearOfflineBroker();

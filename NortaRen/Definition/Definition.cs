@@ -27,7 +27,7 @@ namespace NortaRen.Definition
     }
 
     /// <summary>
-    /// Colour themes. Light is White, Dark is Black; NA and Undefined are None.
+    /// Colour themes: White is the light one, Black the dark one; None is unset.
     /// </summary>
     public enum Theme
     {
@@ -36,11 +36,6 @@ namespace NortaRen.Definition
         Black,
         Gold,
         Green,
-
-        NA = None,
-        Undefined = None,
-        Light = White,
-        Dark = Black,
     }
 
     /// <summary>

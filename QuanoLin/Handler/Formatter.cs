@@ -23,8 +23,8 @@ namespace QuanoLin.Handler
         {
             switch (theme)
             {
-                case Theme.Light: return ResourceEx.LABEL("LBL_THEME_LIGHT");
-                case Theme.Dark: return ResourceEx.LABEL("LBL_THEME_DARK");
+                case Theme.White: return ResourceEx.LABEL("LBL_THEME_LIGHT");
+                case Theme.Black: return ResourceEx.LABEL("LBL_THEME_DARK");
                 default: return string.Empty;
             }
         }

@@ -84,8 +84,8 @@ namespace QuanoLin.Workspace
                 arrData.Clear();
             }
 
-            arrData.Add(Theme.Dark);
-            arrData.Add(Theme.Light);
+            arrData.Add(Theme.Black);
+            arrData.Add(Theme.White);
         }
     }
 }

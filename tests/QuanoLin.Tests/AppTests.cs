@@ -31,7 +31,7 @@ namespace QuanoLin.Tests
             TestEnv.NewDataDir();
             TestEnv.ResetSource();
             CommRes.Instance.CurrLang = Language.TraditionalChinese;
-            CommRes.Instance.CurrTheme = Theme.Dark;
+            CommRes.Instance.CurrTheme = Theme.Black;
             ConfigHandler.SaveGeneral();
             Source.AddToken(new TokenItem("B001", "alice") { Key = "not stored" });
             Source.AddToken(new TokenItem("B002", "bob"));
@@ -43,7 +43,7 @@ namespace QuanoLin.Tests
             ConfigHandler.LoadTokenList();
             ConfigHandler.LoadOfflineBrokerList();
             Assert.Equal(Language.TraditionalChinese, Source.LastLang);
-            Assert.Equal(Theme.Dark, Source.LastTheme);
+            Assert.Equal(Theme.Black, Source.LastTheme);
             Assert.Equal(new[] { "B001/alice", "B002/bob" }, Source.TokenList.Select(t => t.BrokerID + "/" + t.LoginID));
             Assert.All(Source.TokenList, t => Assert.Null(t.Key));
             BrokerItem b1 = Source.GetOfflineBroker("B001");
@@ -76,7 +76,7 @@ namespace QuanoLin.Tests
             ConfigHandler.LoadTokenList();
             ConfigHandler.LoadOfflineBrokerList();
             Assert.Equal(Language.NA, Source.LastLang);
-            Assert.Equal(Theme.NA, Source.LastTheme);
+            Assert.Equal(Theme.None, Source.LastTheme);
             Assert.Empty(Source.TokenList);
             Assert.Empty(Source.OfflineBrokerList);
         }
