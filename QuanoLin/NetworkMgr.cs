@@ -6,6 +6,7 @@ using NortaRen.Common;
 using NortaRen.Net;
 using QuanoLin.Definition;
 using QuanoLin.Handler;
+using static QuanoLin.Definition.Definition;
 using NLog;
 
 namespace QuanoLin
@@ -70,7 +71,7 @@ namespace QuanoLin
                     NetState nsIcon = NetState.End;
                     if (data != null && data.Length > 0)
                     {
-                        String folderPath = String.Format("{0}{1}", CommRes.RootPath, "BrokerIcons/");
+                        String folderPath = String.Format("{0}{1}", CommRes.RootPath, SUBPATH.BrokerIcon);
                         String iconPath = System.IO.Path.Combine(folderPath, findItem.IconSmall);
 
                         if (IsInsideFolder(folderPath, iconPath))
@@ -137,7 +138,7 @@ namespace QuanoLin
 
             commSource.BrokerListState = NetState.Sent;
             
-            String urlAddr = String.Format("{0}/{1}", "http://www.brokerlist.example", "ASDBHandler/UserGetBrokerList2.aspx");
+            String urlAddr = String.Format("{0}/{1}", "http://www.brokerlist.example", URLPATH.MobileConfig);
             CreateWebCtrl();
 
             Log.Debug("Download BrokerList [URL]: {0}", urlAddr);

@@ -5,6 +5,7 @@ using NortaRen.Common;
 using QuanoLin.Definition;
 using QuanoLin.Custom;
 using QuanoLin.Handler;
+using static QuanoLin.Definition.Definition;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Xamarin.Essentials;
@@ -161,7 +162,7 @@ namespace QuanoLin.Workspace
             {
                 sName = item.LongName.ToString(commRes.CurrLang);
                 iconPath = String.Format("{0}/{1}{2}",
-                    CommRes.RootPath, "BrokerIcons/", item.IconSmall);
+                    CommRes.RootPath, SUBPATH.BrokerIcon, item.IconSmall);
                 // A missing icon file falls back to the placeholder image.
                 if (!File.Exists(iconPath))
                 {
