@@ -13,6 +13,7 @@ using QuanoLin.Handler;
 using QuanoLin.Workspace;
 using QuanoLin.Definition;
 using QuanoLin.Custom;
+using static QuanoLin.Definition.Definition;
 
 namespace QuanoLin {
     public partial class App : Application
@@ -61,7 +62,7 @@ namespace QuanoLin {
             ConfigHandler.LoadGeneral();    //需優先載入, 否則語系會異常
             // Language and theme come from the settings loaded just above, so ReloadResource must
             // run after LoadGeneral. An unset language falls back to simplified Chinese and an
-            // unset theme to Light.
+            // unset theme to White, the light one.
             this.ReloadResource();
 
             ConfigHandler.LoadTokenList();
@@ -131,7 +132,7 @@ namespace QuanoLin {
             List<string> toEmails = new List<string>();
 
             // For example, "[X][Y] log:20240131-142501", taken from the local clock.
-            string appName = string.Format("[{0}][{1}] log:{2}",
+            string subject = string.Format("[{0}][{1}] log:{2}",
                 CommRes.CurrAppCountry.ToString(), CommRes.AppID, DateTime.Now.ToString("yyyyMMdd-HHmmss"));
 
             bool bPromptError = false;
@@ -139,7 +140,7 @@ namespace QuanoLin {
             {
                 var message = new EmailMessage
                 {
-                    Subject = appName,
+                    Subject = subject,
                     Body = "as Title",
                     To = toEmails
                 };
@@ -193,7 +194,7 @@ namespace QuanoLin {
             Language lang = (commSource.LastLang != Language.MATCH_APP) ? commSource.LastLang : Language.SIMP_CHINESE;
             Theme  theme = (commSource.LastTheme != Theme.None) ? commSource.LastTheme : Theme.White;
 
-            CommRes.UpdateAssemby((Type) null, typeof(QuanoLin.App));    // Common.BaseAssembly如實作被修改則不應再設定
+            CommRes.UpdateAssembly(null, typeof(QuanoLin.App));    // Common.BaseAssembly如實作被修改則不應再設定
             CommRes.CustResName = "Assets";     // 只要客戶端的專案名稱有更動,就需要進行設定
             CommRes.ChangeLanguage(lang, true);
             CommRes.ChangeTheme(theme, true);
@@ -221,12 +222,12 @@ namespace QuanoLin {
             }
 
             string embeddedConfigString = CommUtil.GetStringFromResource(CommRes.BaseAssembly, CommRes.GetResConfigKey("Logger.config", false));
-            LoggerCtrl.ShowTrace = true;
-            LoggerCtrl.ShowDebug = true;
-            LoggerCtrl.ShowInfo  = true;
-            LoggerCtrl.ShowWarn  = true;
-            LoggerCtrl.ShowError = true;
-            LoggerCtrl.ShowFatal = true;
+            LoggerCtrl.ShowTrace = PARAM.ShowLogTrace;
+            LoggerCtrl.ShowDebug = PARAM.ShowLogDebug;
+            LoggerCtrl.ShowInfo  = PARAM.ShowLogInfo;
+            LoggerCtrl.ShowWarn  = PARAM.ShowLogWarn;
+            LoggerCtrl.ShowError = PARAM.ShowLogError;
+            LoggerCtrl.ShowFatal = PARAM.ShowLogFatal;
 
             LoggerCtrl.Initialization(embeddedConfigString, CommRes.LoggerPath);
 

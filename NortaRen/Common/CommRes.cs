@@ -229,7 +229,7 @@ namespace NortaRen.Common
         /// </summary>
         public string GetResLabelKey(string key, bool bCurrent = false)
         {
-            // Returning null here lets callers skip current-assembly overrides until UpdateAssemby
+            // Returning null here lets callers skip current-assembly overrides until UpdateAssembly
             // has recorded a namespace.
             if (string.IsNullOrEmpty(key) || (bCurrent && currNamespace == null))
                 return null;
@@ -255,7 +255,7 @@ namespace NortaRen.Common
         /// Any failure there is swallowed, and currNamespace keeps its earlier value. A null
         /// baseType leaves the base assembly and namespace as they were.
         /// </summary>
-        public static void UpdateAssemby(Type currType, Type baseType)
+        public static void UpdateAssembly(Type currType, Type baseType)
         {
             try
             {

@@ -19,7 +19,7 @@ namespace QuanoLin.Tests
         [Fact]
         public void CommResLayersLabelsColoursAndImagesAndRaisesTheirChange()
         {
-            CommRes.UpdateAssemby(null, typeof(NortaRenTests));
+            CommRes.UpdateAssembly(null, typeof(NortaRenTests));
             CommRes.CustResName = null;
             CommRes.ChangeLanguage(Language.English, true);
             CommRes.ChangeTheme(Theme.White, true);
