@@ -23,7 +23,7 @@ namespace QuanoLin
         private WebReqCtrl webCtrl;
 
         private WebClient wcBrokerList;
-        private ConcurrentDictionary<WebClient, String> dictIconERI = new ConcurrentDictionary<WebClient, String>();
+        private ConcurrentDictionary<WebClient, String> dictIconBrokerID = new ConcurrentDictionary<WebClient, String>();
 
         /////////////////////////////////////////////////////////////////////////////////
         public NetworkMgr()
@@ -63,9 +63,9 @@ namespace QuanoLin
                 }
             }
 
-            else if (dictIconERI.ContainsKey(conn))
+            else if (dictIconBrokerID.ContainsKey(conn))
             {
-                BrokerItem findItem = commSource.GetOfflineBroker(dictIconERI[conn]);
+                BrokerItem findItem = commSource.GetOfflineBroker(dictIconBrokerID[conn]);
                 if (findItem != null)
                 {
                     NetState nsIcon = NetState.End;
@@ -96,7 +96,7 @@ namespace QuanoLin
                 }
 
                 String remKey;
-                dictIconERI.TryRemove(conn, out remKey);
+                dictIconBrokerID.TryRemove(conn, out remKey);
                 conn.Dispose();
             }
         }
@@ -114,9 +114,9 @@ namespace QuanoLin
 
                 Log.Error("Download BrokerList FAIL");
             }
-            else if (dictIconERI.ContainsKey(conn))
+            else if (dictIconBrokerID.ContainsKey(conn))
             {
-                BrokerItem findItem = commSource.GetOfflineBroker(dictIconERI[conn]);
+                BrokerItem findItem = commSource.GetOfflineBroker(dictIconBrokerID[conn]);
                 if (findItem != null)
                 {
                     findItem.IconState = NetState.End;
@@ -124,7 +124,7 @@ namespace QuanoLin
                 }
 
                 String remKey;
-                dictIconERI.TryRemove(conn, out remKey);
+                dictIconBrokerID.TryRemove(conn, out remKey);
                 conn.Dispose();
             }
         }
@@ -183,7 +183,7 @@ namespace QuanoLin
                         {
                             if (wc != null)
                             {
-                                dictIconERI.AddOrUpdate(wc, item.BrokerID, (k, o) => item.BrokerID);
+                                dictIconBrokerID.AddOrUpdate(wc, item.BrokerID, (k, o) => item.BrokerID);
                                 nsSend = NetState.Sent;
                             }
                         }
