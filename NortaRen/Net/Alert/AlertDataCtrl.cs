@@ -431,8 +431,8 @@ namespace NortaRen.Net.Alert
                 {
                     // A member missing from the first member set reads as null; GetErrorCode
                     // turns a missing msg_code into int.MinValue.
-                    obj.ErrCode = GetErrorCode(dict.TryGetValue("msg_code", out string code) ? code : null);
-                    obj.ErrMessage = dict.TryGetValue("msg_info", out string info) ? info : null;
+                    obj.ErrCode = GetErrorCode(dict.TryGetValue(AlertMsgDef.AlertKEY.MSG_CODE, out string code) ? code : null);
+                    obj.ErrMessage = dict.TryGetValue(AlertMsgDef.AlertKEY.MSG_INFO, out string info) ? info : null;
 
                     switch (obj.ErrCode)
                     {
@@ -442,10 +442,10 @@ namespace NortaRen.Net.Alert
                         // ChangeToken.
                         case 20001:
                             {
-                                string tokenNew = dict.TryGetValue("token", out string token) ? token : null;
+                                string tokenNew = dict.TryGetValue(AlertMsgDef.AlertKEY.TOKEN, out string token) ? token : null;
                                 // A missing token counts as unchanged.
                                 bool bSameToken = (tokenNew == null) || tokenNew.Equals(sToken);
-                                sSessionID = dict.TryGetValue("session_id", out string session) ? session : null;
+                                sSessionID = dict.TryGetValue(AlertMsgDef.AlertKEY.SESSION_ID, out string session) ? session : null;
 
                                 reqStatus = ConnState.UpdateToken;
                                 msgCode = bSameToken ? AlertDataCtrlDef.AlertMsgCode.LoginRebuild : AlertDataCtrlDef.AlertMsgCode.LoginTokenChg;
@@ -502,8 +502,8 @@ namespace NortaRen.Net.Alert
                 var dict = obj.GetMembers(0);
                 if (dict != null && dict.Count > 0)
                 {
-                    obj.ErrCode = GetErrorCode(dict.TryGetValue("msg_code", out string code) ? code : null);
-                    obj.ErrMessage = dict.TryGetValue("msg_info", out string info) ? info : null;
+                    obj.ErrCode = GetErrorCode(dict.TryGetValue(AlertMsgDef.AlertKEY.MSG_CODE, out string code) ? code : null);
+                    obj.ErrMessage = dict.TryGetValue(AlertMsgDef.AlertKEY.MSG_INFO, out string info) ? info : null;
                 }
             }
 
@@ -735,8 +735,8 @@ namespace NortaRen.Net.Alert
             if (bCreateOTP)
             {
                 obj.TotalRecords = 1;
-                obj.AddMember("sms", sms, 0, true);
-                obj.AddMember("email", email, 0, true);
+                obj.AddMember(AlertMsgDef.AlertKEY.SMS, sms, 0, true);
+                obj.AddMember(AlertMsgDef.AlertKEY.EMAIL, email, 0, true);
             }
 
             return obj;

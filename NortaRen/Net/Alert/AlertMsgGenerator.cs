@@ -16,30 +16,30 @@ namespace NortaRen.Net.Alert
                 return null;
 
             // The root name and header field names form the wire format the server expects.
-            XDocument doc = new XDocument(new XDeclaration("1.0", "UTF-8", "yes"), new XElement("seldeno_msg"));
+            XDocument doc = new XDocument(new XDeclaration("1.0", "UTF-8", "yes"), new XElement(AlertMsgDef.AlertTAG.MSG_ROOT));
 
             // header
-            XElement xHeader = new XElement("header");
-            xHeader.Add(new XElement("msg_type", "request"));
-            xHeader.Add(new XElement("msg_id", GetMsgTypeStr(obj.MsgType)));
+            XElement xHeader = new XElement(AlertMsgDef.AlertTAG.MSG_HEAD);
+            xHeader.Add(new XElement(AlertMsgDef.AlertTAG.MSG_TYPE, "request"));
+            xHeader.Add(new XElement(AlertMsgDef.AlertTAG.MSG_ID, GetMsgTypeStr(obj.MsgType)));
             // Empty fields are left out, so a login carries a password but no session, and later
             // requests carry a session but no password.
             if (!string.IsNullOrEmpty(obj.UserID))
-                xHeader.Add(new XElement("user_id", obj.UserID));
+                xHeader.Add(new XElement(AlertMsgDef.AlertTAG.USER_ID, obj.UserID));
             if (!string.IsNullOrEmpty(obj.Password))
-                xHeader.Add(new XElement("password", obj.Password));
+                xHeader.Add(new XElement(AlertMsgDef.AlertTAG.PASSWORD, obj.Password));
             if (!string.IsNullOrEmpty(obj.SessionID))
-                xHeader.Add(new XElement("session_id", obj.SessionID));
+                xHeader.Add(new XElement(AlertMsgDef.AlertTAG.SESSION_ID, obj.SessionID));
             doc.Root.Add(xHeader);
 
             // data
             if (obj.HasItems())
             {
-                XElement xData = new XElement("data");
+                XElement xData = new XElement(AlertMsgDef.AlertTAG.MSG_DATA);
                 // total_record is only written when it is positive, which is the case for the
                 // account creation login.
                 if (obj.TotalRecords > 0)
-                    xData.Add(new XElement("total_record", obj.TotalRecords));
+                    xData.Add(new XElement(AlertMsgDef.AlertTAG.TOTAL_RECORD, obj.TotalRecords));
                 foreach (XElement item in obj.Items)
                 {
                     // Items are added into this document. LINQ to XML copies an element that

@@ -22,15 +22,15 @@ namespace NortaRen.Net.Alert
                 XDocument xDoc = XDocument.Parse(msg);
                 if (xDoc != null && xDoc.Root != null && xDoc.Root.HasElements)
                 {
-                    XElement xHeader = xDoc.Root.Element("header");
+                    XElement xHeader = xDoc.Root.Element(AlertMsgDef.AlertTAG.MSG_HEAD);
                     if (xHeader != null)
                     {
-                        string msgType = xHeader.GetString("msg_type");
+                        string msgType = xHeader.GetString(AlertMsgDef.AlertTAG.MSG_TYPE);
                         // Only replies are mapped. Other message types leave obj null, which also
                         // skips the data block below.
                         if (msgType == "response")
                         {
-                            string msgID = xHeader.GetString("msg_id");
+                            string msgID = xHeader.GetString(AlertMsgDef.AlertTAG.MSG_ID);
                             // An unknown msg_id still builds an object, typed None, so the
                             // caller can inspect RawData.
                             AlertMsgDef.AlertMsgType type = GetMsgType(msgID);
@@ -44,16 +44,16 @@ namespace NortaRen.Net.Alert
 
                     // The data block is read only after a response header was accepted. A reply
                     // with no data element keeps the default status and has no items.
-                    XElement xData = xDoc.Root.Element("data");
+                    XElement xData = xDoc.Root.Element(AlertMsgDef.AlertTAG.MSG_DATA);
                     if (obj != null && xData != null && xData.HasElements)
                     {
-                        obj.StatusCode = xData.GetInt32("status");
-                        obj.StatusInfo = xData.GetString("status_info");
-                        obj.TotalRecords = xData.GetInt32("total_record");
+                        obj.StatusCode = xData.GetInt32(AlertMsgDef.AlertTAG.STATUS);
+                        obj.StatusInfo = xData.GetString(AlertMsgDef.AlertTAG.STATUS_INFO);
+                        obj.TotalRecords = xData.GetInt32(AlertMsgDef.AlertTAG.TOTAL_RECORD);
 
                         // Descendants finds item elements at any depth, not just direct children
                         // of data. Items with no child elements are skipped.
-                        foreach (var evt in xData.Descendants("item"))
+                        foreach (var evt in xData.Descendants(AlertMsgDef.AlertTAG.ITEM))
                         {
                             if (evt != null && evt.HasElements)
                             {
