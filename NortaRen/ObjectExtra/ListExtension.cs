@@ -7,7 +7,7 @@ namespace NortaRen.ObjectExtra
     public static class ListExtension
     {
         /// <summary>
-        /// Define of "Interface for Comparisor(2 Items)
+        /// Define of "Interface for Comparer (2 Items)"
         /// </summary>
         public interface ICompareTo<T>
         {

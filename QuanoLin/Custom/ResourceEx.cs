@@ -58,12 +58,12 @@ namespace QuanoLin.Custom
             if (string.IsNullOrEmpty(key)) { return Color.Transparent; }
             Color _c = Color.Transparent;
             // A key missing from ThemeDict is tried as a literal colour code such as "#FFF".
-            string thkKey = CommRes.ThemeDict.ContainsKey(key) ? CommRes.ThemeDict[key] : key;
-            if (IsValidColorCode(thkKey))
+            string colorCode = CommRes.ThemeDict.ContainsKey(key) ? CommRes.ThemeDict[key] : key;
+            if (IsValidColorCode(colorCode))
             {
                 // Anything that is not a valid hex code falls back to Transparent instead of
                 // throwing.
-                _c = Color.FromHex(thkKey);
+                _c = Color.FromHex(colorCode);
             }
             return _c;
         }
