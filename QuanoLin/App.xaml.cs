@@ -191,7 +191,7 @@ namespace QuanoLin {
 
         private void ReloadResource()
         {
-            Language lang = (commSource.LastLang != Language.MATCH_APP) ? commSource.LastLang : Language.SIMP_CHINESE;
+            Language lang = (commSource.LastLang != Language.None) ? commSource.LastLang : Language.SimplifiedChinese;
             Theme  theme = (commSource.LastTheme != Theme.None) ? commSource.LastTheme : Theme.White;
 
             CommRes.UpdateAssembly(null, typeof(QuanoLin.App));    // Common.BaseAssembly如實作被修改則不應再設定

@@ -176,7 +176,7 @@ namespace QuanoLin {
             }
             // Because && binds tighter than ||, this reads as (lang is not MATCH_APP and missing)
             // or (text differs). A differing text is therefore added even for MATCH_APP.
-            if (lang != Language.MATCH_APP && !this.LongName.Has(lang) || this.LongName.ToString(lang) != data) {
+            if (lang != Language.None && !this.LongName.Has(lang) || this.LongName.ToString(lang) != data) {
                 this.LongName.Add(lang, data);
                 bUpdate = true;
             }
@@ -206,7 +206,7 @@ namespace QuanoLin {
         public void RemoveLongName(Language lang)
         {
             // MATCH_APP has no stored entry of its own and is never removed.
-            if (lang == Language.MATCH_APP) {
+            if (lang == Language.None) {
                 return;
             }
 
@@ -232,7 +232,7 @@ namespace QuanoLin {
             }
             // Same precedence as AddLongName: (lang is not MATCH_APP and missing) or (text
             // differs).
-            if (lang != Language.MATCH_APP && !this.IconBanner.Has(lang) || this.IconBanner.ToString(lang) != data){
+            if (lang != Language.None && !this.IconBanner.Has(lang) || this.IconBanner.ToString(lang) != data){
                 this.IconBanner.Add(lang, data);
                 bUpdate = true;
             }
@@ -259,7 +259,7 @@ namespace QuanoLin {
         }
         public void RemoveIconBanner(Language lang)
         {
-            if (lang == Language.MATCH_APP) {
+            if (lang == Language.None) {
                 return;
             }
 

@@ -76,7 +76,7 @@ namespace QuanoLin
             }
         }
 
-        public Language LastLang = Language.NA;
+        public Language LastLang = Language.None;
 
         public Theme LastTheme = Theme.None;
 
@@ -105,7 +105,7 @@ namespace QuanoLin
 
         public virtual void Clear()
         {
-            LastLang = Language.NA;
+            LastLang = Language.None;
             LastTheme = Theme.None;
 
             ClearToken();

@@ -1,8 +1,9 @@
 namespace NortaRen.Definition
 {
     /// <summary>
-    /// Languages of the labels. The app's older names stand beside the full ones with the same
-    /// values: NA and MATCH_APP are None (unset, the app's language).
+    /// Languages of the labels; None is unset (the app's language). The second names after
+    /// Bahasa are used by no code, but they stay: the saved settings hold the name that ToString
+    /// picks among them (ZH_TW for TraditionalChinese).
     /// </summary>
     public enum Language
     {

@@ -39,7 +39,7 @@ namespace QuanoLin.Workspace
             base.OnDisappearing();
             // A released row falls back to ko_KR, so unlike SettingCell it still shows a caption
             // until it is rebound.
-            SetDataContext(Language.ko_KR);
+            SetDataContext(Language.Korean);
         }
 
         protected override void OnBindingContextChanged()
@@ -48,7 +48,7 @@ namespace QuanoLin.Workspace
 
             if (BindingContext == null)
             {
-                SetDataContext(Language.ko_KR);
+                SetDataContext(Language.Korean);
             }
         }
         #endregion

@@ -86,9 +86,9 @@ namespace QuanoLin.Workspace
                 arrData.Clear();
             }
 
-            arrData.Add(Language.ZH_CN);
-            arrData.Add(Language.ZH_TW);
-            arrData.Add(Language.EN_US);
+            arrData.Add(Language.SimplifiedChinese);
+            arrData.Add(Language.TraditionalChinese);
+            arrData.Add(Language.English);
         }
         #endregion
 

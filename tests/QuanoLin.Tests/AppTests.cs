@@ -75,7 +75,7 @@ namespace QuanoLin.Tests
             ConfigHandler.LoadGeneral();
             ConfigHandler.LoadTokenList();
             ConfigHandler.LoadOfflineBrokerList();
-            Assert.Equal(Language.NA, Source.LastLang);
+            Assert.Equal(Language.None, Source.LastLang);
             Assert.Equal(Theme.None, Source.LastTheme);
             Assert.Empty(Source.TokenList);
             Assert.Empty(Source.OfflineBrokerList);
