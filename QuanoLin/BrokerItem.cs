@@ -174,8 +174,8 @@ namespace QuanoLin {
                 this.LongName.Clear();
                 bUpdate = true;
             }
-            // Because && binds tighter than ||, this reads as (lang is not MATCH_APP and missing)
-            // or (text differs). A differing text is therefore added even for MATCH_APP.
+            // Because && binds tighter than ||, this reads as (lang is not None and missing)
+            // or (text differs). A differing text is therefore added even for None.
             if (lang != Language.None && !this.LongName.Has(lang) || this.LongName.ToString(lang) != data) {
                 this.LongName.Add(lang, data);
                 bUpdate = true;
@@ -205,7 +205,7 @@ namespace QuanoLin {
         }
         public void RemoveLongName(Language lang)
         {
-            // MATCH_APP has no stored entry of its own and is never removed.
+            // None has no stored entry of its own and is never removed.
             if (lang == Language.None) {
                 return;
             }
@@ -230,7 +230,7 @@ namespace QuanoLin {
                 this.IconBanner.Clear();
                 bUpdate = true;
             }
-            // Same precedence as AddLongName: (lang is not MATCH_APP and missing) or (text
+            // Same precedence as AddLongName: (lang is not None and missing) or (text
             // differs).
             if (lang != Language.None && !this.IconBanner.Has(lang) || this.IconBanner.ToString(lang) != data){
                 this.IconBanner.Add(lang, data);

@@ -37,7 +37,7 @@ namespace QuanoLin.Workspace
         protected override void OnDisappearing()
         {
             base.OnDisappearing();
-            // A released row falls back to ko_KR, so unlike SettingCell it still shows a caption
+            // A released row falls back to Korean, so unlike SettingCell it still shows a caption
             // until it is rebound.
             SetDataContext(Language.Korean);
         }

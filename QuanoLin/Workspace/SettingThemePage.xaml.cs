@@ -78,7 +78,8 @@ namespace QuanoLin.Workspace
 
         private void ReloadOptions()
         {
-            // Reloading always leaves exactly two rows, Dark then Light, in that display order.
+            // Reloading always leaves exactly two rows, Black (dark) then White (light), in that
+            // display order.
             if (arrData.Count > 0)
             {
                 arrData.Clear();
